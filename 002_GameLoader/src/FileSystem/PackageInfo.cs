@@ -1,0 +1,30 @@
+using System;
+using System.Runtime.InteropServices;
+using GameLoader.Utils;
+using GameLoader.Core;
+
+namespace GameLoader.FileSystem
+{
+    public class PackageInfo
+    {
+        static int m_packageSize = -1;
+
+        public uint IndexOffset { get; set; }
+
+        static PackageInfo()
+        {
+            m_packageSize = Marshal.SizeOf(typeof(UInt32));
+        }
+
+        static public int GetPackageSize()
+        {
+            return m_packageSize;
+        }
+
+        public void Clear()
+        {
+            IndexOffset = 0;
+            m_packageSize = -1;
+        }
+    }
+}

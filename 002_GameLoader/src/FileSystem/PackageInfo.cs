@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using GameLoader.Utils;
-using GameLoader.Core;
 
 namespace GameLoader.FileSystem
 {

@@ -1,4 +1,3 @@
-using GameLoader.Core;
 using System;
 using System.IO;
 using System.Linq;

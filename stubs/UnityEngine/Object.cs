@@ -1,0 +1,84 @@
+// Stand-in for the Unity engine (UnityEngine.Object): not Unity's code, only what the project calls.
+namespace UnityEngine
+{
+    public class Object
+    {
+        public string name { get; set; }
+        public HideFlags hideFlags { get; set; }
+        internal bool destroyed;
+
+        public static void Destroy(Object obj)
+        {
+            if (obj == null)
+            {
+                return;
+            }
+            obj.OnDestroyed();
+        }
+
+        /// <summary>Marks the object destroyed; GameObject and Component extend this.</summary>
+        internal virtual void OnDestroyed()
+        {
+            destroyed = true;
+        }
+
+        public static void DontDestroyOnLoad(Object target)
+        {
+        }
+
+        public static Object Instantiate(Object original)
+        {
+            GameObject go = original as GameObject;
+            return go != null ? go.Clone() : original;
+        }
+
+        public override string ToString()
+        {
+            return name ?? GetType().Name;
+        }
+
+        public static bool operator ==(Object a, Object b)
+        {
+            bool aNull = (object)a == null || a.destroyed;
+            bool bNull = (object)b == null || b.destroyed;
+            if (aNull || bNull)
+            {
+                return aNull && bNull;
+            }
+            return ReferenceEquals(a, b);
+        }
+
+        public static bool operator !=(Object a, Object b)
+        {
+            return !(a == b);
+        }
+
+        public static implicit operator bool(Object obj)
+        {
+            return obj != null;
+        }
+
+        public override bool Equals(object other)
+        {
+            return ReferenceEquals(this, other);
+        }
+
+        public override int GetHashCode()
+        {
+            return base.GetHashCode();
+        }
+    }
+
+    public enum HideFlags
+    {
+        None = 0,
+        HideInHierarchy = 1,
+        HideInInspector = 2,
+        DontSaveInEditor = 4,
+        NotEditable = 8,
+        DontSaveInBuild = 16,
+        DontUnloadUnusedAsset = 32,
+        DontSave = 52,
+        HideAndDontSave = 61,
+    }
+}

@@ -219,7 +219,7 @@ namespace GameLoader.Download
             // AsyncCompletedEventArgs.
             if (data is DownloadDataCompletedEventArgs)
             {
-                byte[] bytes = (data as DownloadDataCompletedEventArgs).Result;
+                byte[] bytes = data.Error == null ? (data as DownloadDataCompletedEventArgs).Result : null;
                 // Empty or null data counts as failure.
                 int errorCode = (bytes != null && bytes.Length > 0) ? 0 : 1;
                 if (onDataCompleted != null)
@@ -229,7 +229,7 @@ namespace GameLoader.Download
             }
             else if (data is DownloadStringCompletedEventArgs)
             {
-                string text = (data as DownloadStringCompletedEventArgs).Result;
+                string text = data.Error == null ? (data as DownloadStringCompletedEventArgs).Result : null;
                 int errorCode = !string.IsNullOrEmpty(text) ? 0 : 1;
                 if (onStringCompleted != null)
                 {

@@ -20,9 +20,9 @@ public class Driver : MonoBehaviour
 		Driver.instance = this;
 		CreateEventSystem();
 		// The log is created before anything below logs, and all later steps write through it.
-		GameLog.instance = new GameLog(LogOutputWay.CONSOLE_FILE_BUFFER_UPLOAD_CALLBACK, Application.persistentDataPath);
+		GameLog.instance = new GameLog(LogOutputWay.ALL, Application.persistentDataPath);
 		PkgFileMgr.instance.SetRunResourcesPath(Application.persistentDataPath); // 配置读取目录
-		GameLog.instance.AddLevel(LogLevel.ALL_LEVEL);
+		GameLog.instance.AddLevel(LogLevel.ALL);
 		GameLog.instance.Info("\n\n");
 		GameLog.instance.Info("[Driver.Awake()] Start");
 		gameObject .AddComponent<FontRebuildTracker>();

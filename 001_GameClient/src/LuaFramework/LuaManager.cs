@@ -248,7 +248,7 @@ namespace LuaFramework {
             } else
             {
                 GameLog.instance.Info("OnSystemConfigOK GameClient/Game Start");
-                GameLog.instance.outputWay = Application.isEditor ? LogOutputWay.UnityEditorLog | LogOutputWay.IDELogWin : LogOutputWay.UnityEditorLog;
+                GameLog.instance.outputWay = Application.isEditor ? LogOutputWay.CONSLE | LogOutputWay.FILE : LogOutputWay.CONSLE;
                 DoFile("GameClient/Game");
                 Driver.instance.initGame = true;
                 Util.CallMethod2("Game.Setup", new object[] { gameObject, FontRebuildTracker.DefaultFont });

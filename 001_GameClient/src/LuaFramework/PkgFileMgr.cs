@@ -100,7 +100,7 @@ namespace LuaFramework
                             offsetPrefix = AniSystemUtils.GetBytesLength(resPrefix);
                         }
                     }
-                    string pkgStreamingAssetsPath = HttpUtils.GetStreamingAssetsPath(pkgName); // 注意 resPrefix 的使用
+                    string pkgStreamingAssetsPath = GameLoader.Utils.StringUtils.GetStreamingAssetsPath(pkgName); // 注意 resPrefix 的使用
                     GameLog.instance.Info(string.Format("[真机环境] resPrefix={0},pkgName={1}", resPrefix, pkgName));
                     if (Application.platform == RuntimePlatform.WindowsPlayer)
                     {

@@ -1,0 +1,26 @@
+using LuaInterface;
+
+/// <summary>
+/// Registers every wrap with the Lua state before any script runs; a base class is registered
+/// before its subclasses.
+/// </summary>
+public static class LuaBinder
+{
+    public static void Bind(LuaState L)
+    {
+        LuaInterface_EventObjectWrap.Register(L);
+        LuaInterface_LuaConstructorWrap.Register(L);
+        GameClient_Base_TouchSystem_TouchStrategyWrap.Register(L);
+        GameClient_Base_TouchSystem_MobileTouchStrategyWrap.Register(L);
+        GameClient_Base_TouchSystem_PCTouchStrategyWrap.Register(L);
+        GameLoader_Event_CSEventDispatcherWrap.Register(L);
+        GameLoader_FileSystem_FileAccessMgrWrap.Register(L);
+        GameLoader_NetPackWrap.Register(L);
+        LuaFramework_AppConstWrap.Register(L);
+        LuaFramework_LuaBehaviourWrap.Register(L);
+        LuaFramework_LuaHelperWrap.Register(L);
+        LuaFramework_LuaManagerWrap.Register(L);
+        UnityEngine_UI_Slider_DirectionWrap.Register(L);
+        UnityEngine_UI_Slider_SliderEventWrap.Register(L);
+    }
+}

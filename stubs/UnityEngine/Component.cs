@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (Component, Behaviour, Transform): not Unity's code, only what the project calls.
+// Stand-in for the Unity engine (Component, Behaviour, Transform, RectTransform): not Unity's code, only what the project calls.
 using System;
 using System.Collections.Generic;
 
@@ -123,5 +123,15 @@ namespace UnityEngine
         {
             return FindChild(path);
         }
+    }
+
+    /// <summary>
+    /// A UI object's layout, added as a component of its own (GetComponent&lt;RectTransform&gt;
+    /// finds it); the object's transform stays a plain Transform.
+    /// </summary>
+    public class RectTransform : Transform
+    {
+        public Vector2 sizeDelta { get; set; }
+        public Vector2 anchoredPosition { get; set; }
     }
 }

@@ -52,6 +52,11 @@ namespace UnityEngine
             Write(message, LogType.Error);
         }
 
+        /// <summary>Draws nothing: there is no scene view.</summary>
+        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration)
+        {
+        }
+
         public static void LogException(Exception exception)
         {
             Send(exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? "", LogType.Exception);

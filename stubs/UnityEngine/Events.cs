@@ -4,6 +4,10 @@ using System;
 namespace UnityEngine.Events
 {
     public delegate void UnityAction();
+
+    public abstract class UnityEvent<T0>
+    {
+    }
 }
 
 namespace UnityEngine
@@ -16,6 +20,24 @@ namespace UnityEngine
         public RequireComponent(Type requiredComponent)
         {
             m_Type0 = requiredComponent;
+        }
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public class ExecuteInEditMode : Attribute
+    {
+    }
+
+    [AttributeUsage(AttributeTargets.Field)]
+    public class RangeAttribute : Attribute
+    {
+        public readonly float min;
+        public readonly float max;
+
+        public RangeAttribute(float min, float max)
+        {
+            this.min = min;
+            this.max = max;
         }
     }
 }

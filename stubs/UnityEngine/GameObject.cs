@@ -181,12 +181,18 @@ namespace UnityEngine
             {
                 child.gameObject.OnDestroyed();
             }
+            // The transform goes last: the other components still reach it while they are destroyed.
+            Transform own = transform;
             foreach (Component c in components.ToArray())
             {
-                c.OnDestroyed();
+                if (!ReferenceEquals(c, own))
+                {
+                    c.OnDestroyed();
+                }
             }
             base.OnDestroyed();
-            transform.SetParent(null);
+            own.SetParent(null);
+            own.OnDestroyed();
             lock (all)
             {
                 all.Remove(this);

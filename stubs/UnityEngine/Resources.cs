@@ -106,5 +106,11 @@ namespace UnityEngine
             bundle.name = Path.GetFileName(path);
             return bundle;
         }
+
+        /// <summary>The bundle's assets of a type: a bundle here holds no engine assets.</summary>
+        public Object[] LoadAllAssets(Type type)
+        {
+            return new Object[0];
+        }
     }
 }

@@ -13,6 +13,12 @@ public class TestCaseUI : MonoBehaviour
     private int frames;
     private float beginTime;
 
+    void Start()
+    {
+        // The first span starts when the component does, not when the clock did.
+        beginTime = RealTime.GetInstance().time;
+    }
+
     void Update()
     {
         float now = RealTime.GetInstance().time;

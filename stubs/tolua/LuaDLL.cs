@@ -74,6 +74,7 @@ namespace LuaInterface
         [DllImport(LUALIB)] public static extern int lua_toboolean(IntPtr L, int idx);
         [DllImport(LUALIB)] public static extern IntPtr lua_tolstring(IntPtr L, int idx, out nuint len);
         [DllImport(LUALIB)] public static extern IntPtr lua_touserdata(IntPtr L, int idx);
+        [DllImport(LUALIB)] public static extern IntPtr lua_topointer(IntPtr L, int idx);
         [DllImport(LUALIB)] public static extern int lua_rawequal(IntPtr L, int idx1, int idx2);
         [DllImport(LUALIB)] public static extern void lua_pushnil(IntPtr L);
         [DllImport(LUALIB)] public static extern void lua_pushnumber(IntPtr L, double n);

@@ -30,9 +30,26 @@ namespace LuaInterface
     public class LuaFunction : LuaBaseRef
     {
         int oldTop = -1;
+        /// <summary>The Lua function's address: two references to one function have the same.</summary>
+        readonly IntPtr pointer;
 
         internal LuaFunction(int reference, LuaState state) : base(reference, state)
         {
+            LuaDLL.lua_rawgeti(state.L, LuaIndexes.LUA_REGISTRYINDEX, reference);
+            pointer = LuaDLL.lua_topointer(state.L, -1);
+            LuaDLL.lua_settop(state.L, -2);
+        }
+
+        /// <summary>Equal when both refer to the same Lua function (DelegateFactory keys on this).</summary>
+        public override bool Equals(object obj)
+        {
+            LuaFunction other = obj as LuaFunction;
+            return other != null && other.state == state && other.pointer == pointer;
+        }
+
+        public override int GetHashCode()
+        {
+            return pointer.GetHashCode();
         }
 
         /// <summary>Calls the function; a Lua error becomes a LuaException.</summary>

@@ -81,7 +81,9 @@ local function class(key, path, ...)
         end,
         __newindex = function(t, k, v)
             local set = lookup(c, k, '.set')
-            if set then set(t, v) else rawset(t, k, v) end
+            if set then set(t, v)
+            elseif lookup(c, k, '.get') then error('field or property ' .. tostring(k) .. ' is read-only', 2)
+            else rawset(t, k, v) end
         end,
         __call = function(t, ...)
             local new = lookup(c, 'New')

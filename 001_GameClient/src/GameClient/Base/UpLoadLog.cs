@@ -74,11 +74,12 @@ namespace GameClient.Base
 
                     // The check is removed before the callback runs, so it fires once. The
                     // callback may also register a new check without it being cleared afterwards.
+                    Action<int, int> cb = this.callback;
                     this.RemoveCheckTimeout();
 
-                    if (this.callback != null)
+                    if (cb != null)
                     {
-                        this.callback(type, tt);
+                        cb(type, tt);
                     }
                 }
             }

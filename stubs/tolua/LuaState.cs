@@ -99,6 +99,8 @@ local function path(t, name)
     end
     return t
 end
+-- print writes to C's stdout: line-buffered, its lines keep their place among the C# log lines when piped
+io.stdout:setvbuf('line')
 class('System.Object')
 reg['tolua.err'] = S
 reg['tolua.classes'] = classes

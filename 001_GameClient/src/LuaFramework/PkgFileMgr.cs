@@ -109,7 +109,7 @@ namespace LuaFramework
                         if (File.Exists(filePath))
                         {
                             FileAccessMgr.runResourcePath = persistentDataPathStr + "/";
-                            GameFileSys.Instance.fullFileName = pkgStreamingAssetsPath;
+                            GameFileSys.Instance.fullFileName = filePath;
                             GameLog.instance.Info("[PC-真机环境] 真机路径 pkgPath=" + GameFileSys.Instance.fullFileName);
                         } else
                         {

@@ -15,11 +15,6 @@ namespace UnityEngine
             return gameObject.GetComponent<T>();
         }
 
-        public T[] GetComponents<T>()
-        {
-            return gameObject.GetComponents<T>();
-        }
-
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> result)
         {
             gameObject.GetComponentsInChildren(includeInactive, result);
@@ -75,13 +70,6 @@ namespace UnityEngine
             set { SetParent(value); }
         }
 
-        public int childCount { get { return children.Count; } }
-
-        public Transform GetChild(int index)
-        {
-            return children[index];
-        }
-
         public void SetParent(Transform newParent)
         {
             if (m_parent != null)
@@ -117,11 +105,6 @@ namespace UnityEngine
                 current = next;
             }
             return current;
-        }
-
-        public Transform Find(string path)
-        {
-            return FindChild(path);
         }
     }
 

@@ -12,10 +12,6 @@ namespace UnityEngine
         internal readonly List<Component> components = new List<Component>();
         private bool active = true;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name)
         {
             this.name = name;
@@ -126,13 +122,6 @@ namespace UnityEngine
         {
             result.Clear();
             Collect(includeInactive, result);
-        }
-
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false)
-        {
-            List<T> list = new List<T>();
-            Collect(includeInactive, list);
-            return list.ToArray();
         }
 
         private void Collect<T>(bool includeInactive, List<T> result)

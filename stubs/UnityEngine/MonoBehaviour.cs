@@ -22,14 +22,6 @@ namespace UnityEngine
             }
             return co;
         }
-
-        public void StopAllCoroutines()
-        {
-            lock (coroutines)
-            {
-                coroutines.Clear();
-            }
-        }
     }
 
     /// <summary>A running coroutine: a stack of enumerators, the top one stepped each frame.</summary>

@@ -12,7 +12,7 @@ namespace UnityEngine
 
         public static float timeSinceLevelLoad { get; private set; }
 
-        public static int frameCount { get; private set; }
+        private static int frameCount;
 
         internal static void BeginFrame()
         {

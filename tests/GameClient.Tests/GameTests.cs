@@ -613,7 +613,7 @@ namespace GameClient.Tests
                 PlayerLoop.Step();
                 Assert.Equal("", ui.text);
                 CSEventDispatcher.instance.TriggerEvent("Event_GUI_fps", "fps");
-                Assert.Single(driver.GetComponents<TestCaseUI>());
+                Assert.Single(driver.gameObject.GetComponents<TestCaseUI>());
                 Assert.Equal("fps", ui.showType);
             }
             finally

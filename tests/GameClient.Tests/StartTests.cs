@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using GameClient.Base;
@@ -25,8 +24,6 @@ namespace GameClient.Tests
     /// </summary>
     public class StartTests : IDisposable
     {
-        /// <summary>Every engine console line, in order.</summary>
-        private static readonly List<string> lines = new List<string>();
         private static readonly string repo = FindRepo();
 
         private readonly List<Action> restore = new List<Action>();
@@ -34,17 +31,6 @@ namespace GameClient.Tests
         private readonly string sa = Env.NewDir().Replace('\\', '/');
         private readonly int mark;
         private HttpListener server;
-
-        static StartTests()
-        {
-            Application.RegisterLogCallbackThreaded((message, stackTrace, type) =>
-            {
-                lock (lines)
-                {
-                    lines.Add(message);
-                }
-            });
-        }
 
         public StartTests()
         {
@@ -75,10 +61,7 @@ namespace GameClient.Tests
             Keep(() => ConfirmBox.instance, v => ConfirmBox.instance = v, ConfirmBox.instance);
             Keep(() => NetSocket.mono, v => NetSocket.mono = v, NetSocket.mono);
             Keep(() => HttpUtils.mono, v => HttpUtils.mono = v, HttpUtils.mono);
-            lock (lines)
-            {
-                mark = lines.Count;
-            }
+            mark = Env.LogCount;
         }
 
         public void Dispose()
@@ -115,10 +98,7 @@ namespace GameClient.Tests
         /// <summary>Where a console line holding part first came in this test, or -1.</summary>
         private int At(string part)
         {
-            lock (lines)
-            {
-                return lines.FindIndex(mark, l => l.Contains(part));
-            }
+            return Env.LoggedAt(part, mark);
         }
 
         /// <summary>A pkg store at path holding the files (name, text, ...), packed and unpacked by the project's own code.</summary>
@@ -223,13 +203,8 @@ namespace GameClient.Tests
         /// <summary>A loopback web server: "/missing" answers 404, any other path "name-cfg".</summary>
         private string Serve()
         {
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            string url = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/";
-            free.Stop();
-            server = new HttpListener();
-            server.Prefixes.Add(url);
-            server.Start();
+            string url;
+            server = Env.Listen(out url);
             HttpListener listener = server;
             new Thread(() =>
             {

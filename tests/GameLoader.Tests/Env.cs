@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using UnityEngine;
 using Xunit;
@@ -49,10 +51,41 @@ namespace GameLoader.Tests
 
         public static bool Logged(string part)
         {
+            return LoggedAt(part, 0) >= 0;
+        }
+
+        /// <summary>How many lines have reached the engine console so far.</summary>
+        public static int LogCount
+        {
+            get
+            {
+                lock (logs)
+                {
+                    return logs.Count;
+                }
+            }
+        }
+
+        /// <summary>Where a console line holding part first came, at or after from; -1 when none did.</summary>
+        public static int LoggedAt(string part, int from)
+        {
             lock (logs)
             {
-                return logs.Exists(l => l.Contains(part));
+                return logs.FindIndex(from, l => l.Contains(part));
             }
+        }
+
+        /// <summary>An HttpListener started on a free loopback port; url is its address ("http://127.0.0.1:port/").</summary>
+        public static HttpListener Listen(out string url)
+        {
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            url = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/";
+            free.Stop();
+            HttpListener server = new HttpListener();
+            server.Prefixes.Add(url);
+            server.Start();
+            return server;
         }
 
         /// <summary>Runs step (a frame) until done or 5 s pass.</summary>

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using GameLoader.Download;
@@ -12,19 +11,14 @@ namespace GameLoader.Tests
     /// <summary>L9 HTTP against a loopback HttpListener.</summary>
     public class WebTests : IDisposable
     {
-        private readonly HttpListener server = new HttpListener();
+        private readonly HttpListener server;
         private readonly string url;
         private readonly string dir = Env.NewDir();
         private byte[] uploaded;
 
         public WebTests()
         {
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            url = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/";
-            free.Stop();
-            server.Prefixes.Add(url);
-            server.Start();
+            server = Env.Listen(out url);
             new Thread(Serve) { IsBackground = true }.Start();
         }
 

@@ -22,7 +22,11 @@ public static class DelegateFactory
         {
             return d;
         }
-        if (t == typeof(Action<string>))
+        if (t == typeof(Action))
+        {
+            d = new Action(() => func.Call());
+        }
+        else if (t == typeof(Action<string>))
         {
             d = new Action<string>(arg0 => func.Call(arg0));
         }

@@ -13,21 +13,9 @@ namespace LuaInterface
         public const int LUA_GLOBALSINDEX = -10002;
     }
 
-    /// <summary>Lua 5.1's lua_Debug record, as LuaHook receives it.</summary>
-    [StructLayout(LayoutKind.Sequential)]
-    public unsafe struct Lua_Debug
+    /// <summary>Lua 5.1's lua_Debug record, named by LuaHook; nothing reads its fields, so it holds none.</summary>
+    public struct Lua_Debug
     {
-        public int eventcode;
-        public IntPtr name;
-        public IntPtr namewhat;
-        public IntPtr what;
-        public IntPtr source;
-        public int currentline;
-        public int nups;
-        public int linedefined;
-        public int lastlinedefined;
-        public fixed byte short_src[60];
-        public int i_ci;
     }
 
     /// <summary>Marks a method that native Lua calls; kept for the wrap files, it changes nothing here.</summary>

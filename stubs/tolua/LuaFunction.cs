@@ -31,7 +31,7 @@ namespace LuaInterface
     {
         int oldTop = -1;
         /// <summary>The Lua function's address: two references to one function have the same.</summary>
-        readonly IntPtr pointer;
+        internal readonly IntPtr pointer;
 
         internal LuaFunction(int reference, LuaState state) : base(reference, state)
         {

@@ -38,7 +38,6 @@ namespace LuaInterface
                 }
                 func.PCall();
                 func.EndPCall();
-                func.Dispose();
             }
         }
 

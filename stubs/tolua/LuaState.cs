@@ -24,7 +24,7 @@ namespace LuaInterface
         /// C# base type names, looked up in classes when used).
         /// </summary>
         const string Boot = @"
-local gc, tostr, loader = ...
+local gc, tostr, loader, length, item = ...
 local rawget, rawset, rawequal, type, error, gmatch = rawget, rawset, rawequal, type, error, string.gmatch
 local G, S, classes, reg = _G, {}, {}, debug.getregistry()
 -- error level 3: the wrapper's caller (check is a tail call, which counts as a level)
@@ -35,7 +35,7 @@ end
 local function wrap(f)
     return function(...) return check(f(...)) end
 end
-gc, tostr, loader = wrap(gc), wrap(tostr), wrap(loader)
+gc, tostr, loader, length, item = wrap(gc), wrap(tostr), wrap(loader), wrap(length), wrap(item)
 local function lookup(c, k, part)
     local bases = rawget(c, '.bases')
     for i = 0, #bases do
@@ -104,6 +104,11 @@ end
 -- print writes to C's stdout: line-buffered, its lines keep their place among the C# log lines when piped
 io.stdout:setvbuf('line')
 class('System.Object')
+-- a C# array: Length, and arr[i] is element i counted from 0 as in C#
+local array = class('System.Array', nil, 'System.Object')
+local index = rawget(array, '__index')
+rawget(array, '.get').Length = length
+rawset(array, '__index', function(o, k) if type(k) == 'number' then return item(o, k) end return index(o, k) end)
 reg['tolua.err'] = S
 reg['tolua.classes'] = classes
 reg['tolua.ubox'] = setmetatable({}, { __mode = 'v' })
@@ -121,6 +126,8 @@ reg['tolua'] = {
         static readonly IntPtr dispatchPtr = Marshal.GetFunctionPointerForDelegate(dispatch);
 
         internal IntPtr L;
+        /// <summary>GetFunction's references by name, given again while the name holds the same function.</summary>
+        readonly Dictionary<string, LuaFunction> funcs = new Dictionary<string, LuaFunction>();
 
         public LuaState()
         {
@@ -137,7 +144,9 @@ reg['tolua'] = {
             PushClosure(L, ToLua.Release);
             PushClosure(L, ToLua.op_ToString);
             PushClosure(L, Loader);
-            Check(LuaDLL.lua_pcall(L, 3, 0, 0));
+            PushClosure(L, ToLua.ArrayLength);
+            PushClosure(L, ToLua.ArrayItem);
+            Check(LuaDLL.lua_pcall(L, 5, 0, 0));
         }
 
         /// <summary>The LuaState that owns L, which may be one of its coroutines.</summary>
@@ -353,7 +362,16 @@ reg['tolua'] = {
             LuaFunction func = null;
             if (LuaDLL.lua_pcall(L, 2, 1, 0) == 0 && LuaDLL.lua_type(L, -1) == LuaTypes.LUA_TFUNCTION)
             {
-                func = new LuaFunction(LuaDLL.luaL_ref(L, LuaIndexes.LUA_REGISTRYINDEX), this);
+                bool global = table == LuaIndexes.LUA_GLOBALSINDEX;
+                // A live reference keeps its function alive, so the same address is the same function.
+                if (!global || !funcs.TryGetValue(name, out func) || func.reference <= 0 || func.pointer != LuaDLL.lua_topointer(L, -1))
+                {
+                    func = new LuaFunction(LuaDLL.luaL_ref(L, LuaIndexes.LUA_REGISTRYINDEX), this);
+                    if (global)
+                    {
+                        funcs[name] = func;
+                    }
+                }
             }
             LuaDLL.lua_settop(L, oldTop);
             return func;
@@ -455,6 +473,11 @@ reg['tolua'] = {
         {
             if (L != IntPtr.Zero)
             {
+                foreach (LuaFunction func in funcs.Values)
+                {
+                    func.Dispose();
+                }
+                funcs.Clear();
                 LuaDLL.lua_close(L);
                 L = IntPtr.Zero;
             }

@@ -311,6 +311,20 @@ namespace LuaInterface
             return 1;
         }
 
+        /// <summary>System.Array's Length, of the array at index 1.</summary>
+        internal static int ArrayLength(IntPtr L)
+        {
+            LuaDLL.lua_pushinteger(L, ((Array)ToObject(L, 1)).Length);
+            return 1;
+        }
+
+        /// <summary>System.Array's arr[i]: element i of the array at index 1, counted from 0.</summary>
+        internal static int ArrayItem(IntPtr L)
+        {
+            Push(L, ((Array)ToObject(L, 1)).GetValue((int)LuaDLL.lua_tonumber(L, 2)));
+            return 1;
+        }
+
         /// <summary>__eq of enum classes: equal values.</summary>
         internal static int op_Equality(IntPtr L)
         {

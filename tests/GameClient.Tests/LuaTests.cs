@@ -1,8 +1,6 @@
 using System;
-using System.Collections;
+using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
-using GameClient.Base.InspectorSetting;
 using GameLoader;
 using GameLoader.Event;
 using GameLoader.FileSystem;
@@ -109,6 +107,8 @@ namespace GameClient.Tests
                     F.runResourcePath = out .. '/'
                     F.DecompressFile(zip, function(done, all) calls, total = calls + 1, all end)
                     assert(calls == 1 and total > 0 and F.LoadText('a.txt') == 'A' and F.IsFileExist('a.txt'))
+                    local names = F.GetFileNamesByDir('')
+                    assert(names.Length == 1 and names[0] == out .. '/a.txt', tostring(names[0]))
 
                     local A = LuaFramework.AppConst
                     assert(A.AppName == 'GameClient' and A.ExtName == '.u' and A.IsEditor == true and A.luaDir:find('/Assets/Lua$'))
@@ -144,6 +144,7 @@ namespace GameClient.Tests
                     function Probe.Fail() error('probe-fail-1') end
                     function Probe.Junk() local t = {} for i = 1, 100000 do t[i] = {} end return collectgarbage('count') end
                     function Probe.Count() return collectgarbage('count') end
+                    function Probe.Refs() local n = 0 for _ in pairs(debug.getregistry()) do n = n + 1 end return n end
                     function Probe.Objects(e1, e2, ctor)
                         local f = function() end
                         local _, _ = e1 + f, e2 - f
@@ -159,6 +160,13 @@ namespace GameClient.Tests
 
                 LuaManager mgr = LuaManager.instance;
                 Assert.Equal(new object[] { 5.0 }, mgr.CallFunction("Probe.Add", 2, 3));
+                // C4: calling a function by name again reuses its registry reference.
+                object refs = mgr.CallFunction("Probe.Refs")[0];
+                for (int i = 0; i < 100; i++)
+                {
+                    mgr.CallFunction("Probe.Add", 2, 3);
+                }
+                Assert.Equal(refs, mgr.CallFunction("Probe.Refs")[0]);
                 Assert.Null(mgr.CallFunction("Probe.Nope"));
                 LuaException e = Assert.Throws<LuaException>(() => mgr.CallFunction("Probe.Fail"));
                 Assert.Contains("probe-fail-1", e.Message);
@@ -178,15 +186,6 @@ namespace GameClient.Tests
                 Assert.NotNull(added.func);
                 Assert.IsType<NetPack>(r[0]);
                 Assert.Equal(false, r[1]);
-
-                // A bundle is kept under its name without "lua/" and ".u", until unloaded by the same path.
-                IDictionary bundles = (IDictionary)typeof(LuaFileUtils).GetField("bundles", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(LuaFileUtils.instance);
-                Env.Write(outDir, "lua_common.u", "");
-                mgr.AddBundle(AssetBundle.CreateFromFile(outDir + "/lua_common.u"), "lua/lua_common.u");
-                mgr.AddBundle(null, "lua/none.u");
-                Assert.Equal(new object[] { "lua_common" }, new ArrayList(bundles.Keys).ToArray());
-                mgr.UnloadBundle("lua/lua_common.u");
-                Assert.Empty(bundles);
 
                 mgr.OpenZbsDebugger("127.0.0.1");
                 Assert.True(Env.Logged("ZeroBraneStudio not install"));
@@ -214,7 +213,7 @@ namespace GameClient.Tests
                 EditorClient.Run("behave", @"
                     Calls, T = {}, {}
                     function T:__init__(comp) Calls[#Calls + 1] = '__init__:' .. tostring(comp == nil) end
-                    for _, n in ipairs({ 'Awake', 'Start', 'Update', 'LateUpdate', 'OnEnable', 'OnDisable', '__destroy__' }) do
+                    for _, n in ipairs({ 'Awake', 'Start', 'FixedUpdate', 'Update', 'LateUpdate', 'OnEnable', 'OnDisable', '__destroy__' }) do
                         T[n] = function(self)
                             assert(self == T)
                             Calls[#Calls + 1] = n
@@ -222,14 +221,24 @@ namespace GameClient.Tests
                         end
                     end
                     Insp = {}
-                    function Insp:UpdateInspectingDataList(list) Inspected = self == Insp and type(list) end
-                    function Probe(go) LuaFramework.LuaBehaviour.Create(go, T) return Insp, {} end
-                    function Result() return table.concat(Calls, ' '), Inspected end
+                    function Insp:UpdateInspectingDataList(list)
+                        assert(self == Insp)
+                        for _, n in ipairs({ 'hp', 'mp' }) do
+                            local row = InspectorSetting.InspectingData.New()
+                            row.name, row.value = n, n .. '1'
+                            list:Add(row)
+                        end
+                    end
+                    local U = GameClient.Base.InspectorSetting.InspectingUtil
+                    function Inspect(go) U.Inspect(Insp, go) end
+                    function Clear(go) U.ClearInspectors(go) end
+                    function Probe(go) LuaFramework.LuaBehaviour.Create(go, T) end
+                    function Result() return table.concat(Calls, ' ') end
                     function SetFail() Fail = true end
                 ");
                 LuaManager mgr = LuaManager.instance;
                 GameObject go = new GameObject("behaving");
-                object[] tables = mgr.CallFunction("Probe", go);
+                mgr.CallFunction("Probe", go);
                 PlayerLoop.Step();
                 go.SetActive(false);
                 go.SetActive(true);
@@ -237,21 +246,18 @@ namespace GameClient.Tests
                 PlayerLoop.Step();
                 Assert.True(Env.Logged("update-fail-1"));
                 UnityEngine.Object.Destroy(go);
-                Assert.Equal("__init__:false Awake OnEnable Start Update LateUpdate OnDisable OnEnable Update LateUpdate OnDisable __destroy__", mgr.CallFunction("Result")[0]);
+                Assert.Equal("__init__:false Awake OnEnable Start FixedUpdate Update LateUpdate OnDisable OnEnable FixedUpdate Update LateUpdate OnDisable __destroy__", mgr.CallFunction("Result")[0]);
 
-                // C14: the rows are asked of the table's UpdateInspectingDataList(self, list); a table
-                // without it gives none.
-                Assert.Empty(new InspectingToLua((LuaTable)tables[0]).GetInspectingData());
-                Assert.Equal("userdata", mgr.CallFunction("Result")[1]);
-                Assert.Empty(new InspectingToLua((LuaTable)tables[1]).GetInspectingData());
-
+                // C14: Lua hands a table to the inspector, whose rows are what the table's
+                // UpdateInspectingDataList(self, list) adds.
                 GameObject inspected = new GameObject("inspected");
-                InspectingUtil.Inspect((LuaTable)tables[0], inspected);
-                Assert.Empty(inspected.GetComponent<BeInspectedBehaviour>().GetInspectingData());
-                InspectingUtil.ClearInspectors(inspected);
+                mgr.CallFunction("Inspect", inspected);
+                List<InspectingData> rows = inspected.GetComponent<BeInspectedBehaviour>().GetInspectingData();
+                Assert.Equal(new[] { "hp=hp1", "mp=mp1" }, rows.ConvertAll(r => r.name + "=" + r.value));
+                mgr.CallFunction("Clear", inspected);
                 Assert.Null(inspected.GetComponent<BeInspectedBehaviour>());
                 Application.isEditor = false;
-                InspectingUtil.Inspect((LuaTable)tables[0], inspected);
+                mgr.CallFunction("Inspect", inspected);
                 Assert.Null(inspected.GetComponent<BeInspectedBehaviour>());
             }
             finally

@@ -93,10 +93,12 @@ namespace GameLoader
             {
                 return;
             }
-            // The strings match exactly and are case-sensitive; "ALL" has no case here, so the
-            // string overload never adds all levels, and unknown strings are ignored.
+            // The strings match exactly and are case-sensitive; unknown strings are ignored.
             switch (strLevel)
             {
+                case "ALL":
+                    AddLevel(LogLevel.ALL);
+                    break;
                 case STR_INFO:
                     AddLevel(LogLevel.INFO);
                     break;

@@ -38,7 +38,7 @@ namespace GameLoader
         {
             if (stream != null)
             {
-                stream.Position = 0;//重置下标
+                stream.Position = index;//重置下标
             }
         }
 
@@ -177,7 +177,7 @@ namespace GameLoader
             // zero.
             if (!string.IsNullOrEmpty(str))
             {
-                WriteLong(long.Parse(str));
+                ReverseBytes(System.BitConverter.GetBytes(long.Parse(str)));
             }
         }
 

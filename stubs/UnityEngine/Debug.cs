@@ -8,7 +8,6 @@ namespace UnityEngine
     public enum LogType
     {
         Error = 0,
-        Assert = 1,
         Warning = 2,
         Log = 3,
         Exception = 4,
@@ -23,18 +22,11 @@ namespace UnityEngine
         [ModuleInitializer]
         internal static void CatchEscapedExceptions()
         {
-            try
+            ExceptionHandling.SetUnhandledExceptionHandler(e =>
             {
-                ExceptionHandling.SetUnhandledExceptionHandler(e =>
-                {
-                    LogException(e);
-                    return true;
-                });
-            }
-            catch (InvalidOperationException)
-            {
-                // A handler is already set for this process.
-            }
+                LogException(e);
+                return true;
+            });
         }
 
         public static void Log(object message)
@@ -52,9 +44,12 @@ namespace UnityEngine
             Write(message, LogType.Error);
         }
 
-        /// <summary>Draws nothing: there is no scene view.</summary>
+        /// <summary>Lines drawn so far. There is no scene view: a line is only counted.</summary>
+        public static int drawnLines;
+
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration)
         {
+            drawnLines++;
         }
 
         public static void LogException(Exception exception)

@@ -5,6 +5,25 @@ namespace UnityEngine.Events
 {
     public delegate void UnityAction();
 
+    /// <summary>Calls its listeners, in the order they were added, on Invoke.</summary>
+    public class UnityEvent
+    {
+        private UnityAction listeners;
+
+        public void AddListener(UnityAction call)
+        {
+            listeners += call;
+        }
+
+        public void Invoke()
+        {
+            if (listeners != null)
+            {
+                listeners();
+            }
+        }
+    }
+
     public abstract class UnityEvent<T0>
     {
     }

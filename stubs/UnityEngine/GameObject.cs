@@ -143,23 +143,6 @@ namespace UnityEngine
             }
         }
 
-        internal GameObject Clone()
-        {
-            GameObject copy = new GameObject(name);
-            foreach (Component c in components)
-            {
-                if (!(c is Transform))
-                {
-                    copy.AddComponentInternal(c.GetType());
-                }
-            }
-            foreach (Transform child in transform.children.ToArray())
-            {
-                child.gameObject.Clone().transform.SetParent(copy.transform);
-            }
-            return copy;
-        }
-
         internal override void OnDestroyed()
         {
             if (destroyed)

@@ -55,9 +55,7 @@ namespace UnityEngine
     {
         Began = 0,
         Moved = 1,
-        Stationary = 2,
         Ended = 3,
-        Canceled = 4,
     }
 
     public enum KeyCode

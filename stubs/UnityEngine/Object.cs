@@ -26,10 +26,10 @@ namespace UnityEngine
         {
         }
 
+        /// <summary>The original itself: what Resources.Load gives here holds no state to copy.</summary>
         public static Object Instantiate(Object original)
         {
-            GameObject go = original as GameObject;
-            return go != null ? go.Clone() : original;
+            return original;
         }
 
         public override string ToString()
@@ -66,14 +66,6 @@ namespace UnityEngine
 
     public enum HideFlags
     {
-        None = 0,
-        HideInHierarchy = 1,
-        HideInInspector = 2,
-        DontSaveInEditor = 4,
-        NotEditable = 8,
-        DontSaveInBuild = 16,
-        DontUnloadUnusedAsset = 32,
         DontSave = 52,
-        HideAndDontSave = 61,
     }
 }

@@ -10,8 +10,8 @@ namespace UnityEngine
     public static class Resources
     {
         /// <summary>
-        /// Loads the file whose path without extension is the given path: text as a TextAsset, an
-        /// image as a blank Texture2D, a font file as a Font; anything else (or no file) is null.
+        /// Loads the file whose path without extension is the given path: .txt as a TextAsset, .png
+        /// as a blank Texture2D, .ttf as a Font; anything else (or no file) is null.
         /// </summary>
         public static Object Load(string path)
         {
@@ -53,18 +53,11 @@ namespace UnityEngine
         {
             switch (Path.GetExtension(file).ToLowerInvariant())
             {
-                case "":
                 case ".txt":
-                case ".bytes":
-                case ".json":
-                case ".xml":
-                case ".lua":
                     return new TextAsset(File.ReadAllBytes(file));
                 case ".png":
-                case ".jpg":
                     return new Texture2D();
                 case ".ttf":
-                case ".otf":
                     return new Font();
                 default:
                     return null;

@@ -23,6 +23,12 @@ namespace UnityEngine.UI
         public int fontSize { get; set; }
     }
 
+    public class Button : MonoBehaviour
+    {
+        /// <summary>Invoked by a click; here a caller clicks by invoking it.</summary>
+        public UnityEvent onClick { get; } = new UnityEvent();
+    }
+
     public class Outline : MonoBehaviour
     {
         public Color effectColor { get; set; }

@@ -3,7 +3,6 @@
 using System;
 using System.IO;
 using System.Net.Http;
-using System.Text;
 using System.Threading.Tasks;
 
 namespace UnityEngine
@@ -21,16 +20,12 @@ namespace UnityEngine
             Task.Run(() => Load(url));
         }
 
-        public bool isDone { get { return done; } }
-
         public override bool keepWaiting { get { return !done; } }
 
         /// <summary>Null on success; the failure's message (e.g. "404 Not Found") otherwise.</summary>
         public string error { get { return done ? m_error : null; } }
 
         public byte[] bytes { get { return done && m_bytes != null ? m_bytes : new byte[0]; } }
-
-        public string text { get { return Encoding.UTF8.GetString(bytes); } }
 
         /// <summary>A blank texture once bytes have arrived (images are not decoded here).</summary>
         public Texture2D texture { get { return bytes.Length > 0 ? new Texture2D() : null; } }

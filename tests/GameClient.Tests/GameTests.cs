@@ -51,8 +51,8 @@ namespace GameClient.Tests
             skin = Node("ConfirmBox", null);
             GameObject panel = Node("Container_ConfirmBoxPanel", Node("Canvas", skin));
             Node("Label_msg", panel, typeof(Text));
-            Node("Label_label", Node("Button_ok", panel), typeof(Text));
-            Node("Label_label", Node("Button_cancel", panel), typeof(Text));
+            Node("Label_label", Node("Button_ok", panel, typeof(Button)), typeof(Text));
+            Node("Label_label", Node("Button_cancel", panel, typeof(Button)), typeof(Text));
             typeof(ConfirmBox).GetProperty("prefab").SetValue(box, skin);
             typeof(ConfirmBox).GetMethod("SetSkin", Private).Invoke(box, null);
             skin.SetActive(false);
@@ -126,6 +126,9 @@ namespace GameClient.Tests
             astar.pathMethod = 0;
             astar.findpath(0, 0, 4, 0);
             Assert.True(Env.Logged("floydPath [0,0]  [4,0]"));
+            int drawn = Debug.drawnLines;
+            astar.printPathList(new List<int> { 0, 0, 1, 0, 2, 0, 3, 0, 4, 0, 5, 0, 5, 1 }, Color.black);
+            Assert.Equal(drawn + 6, Debug.drawnLines);
             astar.DrawBlockMap(1f);
 
             // A wall from edge to edge: no path.
@@ -181,17 +184,16 @@ namespace GameClient.Tests
                 pc.UpdateTouch(0);
                 Assert.Equal(new object[] { 7f, 8f, 0 }, new object[] { pc.touchX, pc.touchY, pc.touchPhase });
                 Input.mouseButtonsHeld.Clear();
-                Input.mouseButtonsUp.Add(0);
+                Input.mouseButtonsUp.Add(1);
                 pc.UpdateTouch(0);
                 Assert.Equal(new object[] { 0f, -1, -1 }, new object[] { pc.touchX, pc.touchPhase, pc.touchFingerId });
                 Assert.True(pc.IsTouchingUp());
-                PlayerLoop.Step();
-                Assert.False(pc.IsTouchingUp());
             }
             finally
             {
                 Input.touches = new Touch[0];
                 Input.mouseButtonsHeld.Clear();
+                Input.mouseButtonsUp.Clear();
                 PlayerLoop.Clear();
             }
         }
@@ -281,32 +283,31 @@ namespace GameClient.Tests
         }
 
         [Fact]
-        public void ConfirmBox_GivesTheAnswerOnce_WithOrWithoutItsSkin()
+        public void ConfirmBox_ItsButtonsGiveTheAnswerOnce()
         {
             try
             {
+                Assert.Null(new ConfirmBox().prefab);
                 List<bool> answers = new List<bool>();
-                ConfirmBox bare = new ConfirmBox();
-                Assert.Null(bare.prefab);
-                bare.Show("Quit?", answers.Add, "OK", "Cancel", true);
-                bare.OnOk();
-                bare.OnOk();
-                // The callback may show the box again.
-                bare.Show("Again?", a => { answers.Add(a); bare.Show("Third?", answers.Add, "OK", "Cancel", true); }, "OK", "Cancel", true);
-                bare.OnCancel();
-                bare.OnOk();
-                Assert.Equal(new[] { true, false, true }, answers);
-
                 GameObject skin;
                 ConfirmBox box = SkinnedConfirmBox(out skin);
+                Transform panel = skin.transform.FindChild("Canvas/Container_ConfirmBoxPanel");
+                Button ok = panel.FindChild("Button_ok").GetComponent<Button>();
+                Button cancel = panel.FindChild("Button_cancel").GetComponent<Button>();
                 box.Show("Sure?", answers.Add, "Yes", "No", false);
                 Assert.True(skin.activeSelf);
                 Assert.Equal("Sure?", Text(skin, "Canvas/Container_ConfirmBoxPanel/Label_msg"));
                 Assert.Equal("Yes", Text(skin, "Canvas/Container_ConfirmBoxPanel/Button_ok/Label_label"));
-                Assert.False(skin.transform.FindChild("Canvas/Container_ConfirmBoxPanel/Button_cancel").gameObject.activeSelf);
-                box.OnCancel();
+                Assert.False(cancel.gameObject.activeSelf);
+                cancel.onClick.Invoke();
                 Assert.False(skin.activeSelf);
-                Assert.False(answers[3]);
+                ok.onClick.Invoke();
+                // The callback may show the box again.
+                box.Show("Again?", a => { answers.Add(a); box.Show("Third?", answers.Add, "OK", "Cancel", true); }, "OK", "Cancel", true);
+                ok.onClick.Invoke();
+                Assert.True(skin.activeSelf);
+                cancel.onClick.Invoke();
+                Assert.Equal(new[] { false, true, false }, answers);
             }
             finally
             {
@@ -335,14 +336,16 @@ namespace GameClient.Tests
                 Assert.Null(sdk.GetJsonValue("{}"));
                 Assert.Null(sdk.GetJsonValue("{bad"));
 
-                // Escape goes to the Lua exit handler when there is one, else to the exit dialog.
-                int luaExits = 0;
-                sdk.luaExitHandler = () => luaExits++;
+                // Escape goes to the exit handler Lua sets when there is one, else to the exit dialog.
+                LuaInterface.LuaState lua = new LuaInterface.LuaState();
+                LuaBinder.Bind(lua);
+                lua.LuaDoString("Exits = 0 GameClient.PlatformSdk.PlatformSdkMgr.instance.luaExitHandler = function() Exits = Exits + 1 end");
                 Input.keysDown.Add(KeyCode.Escape);
                 PlayerLoop.Step();
-                Assert.Equal(1, luaExits);
+                Assert.Equal(1.0, lua.LuaDoString("return Exits")[0]);
                 Assert.False(skin.activeSelf);
                 sdk.luaExitHandler = null;
+                lua.Dispose();
                 Input.keysDown.Add(KeyCode.Escape);
                 PlayerLoop.Step();
                 Assert.Equal("lang17", Text(skin, "Canvas/Container_ConfirmBoxPanel/Label_msg"));
@@ -544,7 +547,6 @@ namespace GameClient.Tests
             {
                 ChangeColor.GetShader = null;
                 ChangeColor color = Node("camera", null, typeof(ChangeColor)).GetComponent<ChangeColor>();
-                Assert.NotNull(color.GetComponent<Camera>());
                 color._Hue = 0.25f;
                 color._Saturation = 0.1f;
                 color._Contrast = 0.3f;

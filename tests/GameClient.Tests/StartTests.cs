@@ -204,27 +204,13 @@ namespace GameClient.Tests
         private string Serve()
         {
             string url;
-            server = Env.Listen(out url);
-            HttpListener listener = server;
-            new Thread(() =>
+            server = Env.Serve(out url, context =>
             {
-                try
-                {
-                    while (true)
-                    {
-                        HttpListenerContext context = listener.GetContext();
-                        string path = context.Request.Url.AbsolutePath;
-                        byte[] body = Encoding.UTF8.GetBytes(path.Substring(1) + "-cfg");
-                        context.Response.StatusCode = path == "/missing" ? 404 : 200;
-                        context.Response.OutputStream.Write(body, 0, body.Length);
-                        context.Response.Close();
-                    }
-                }
-                catch (Exception)
-                {
-                    // The listener was closed.
-                }
-            }) { IsBackground = true }.Start();
+                string path = context.Request.Url.AbsolutePath;
+                byte[] body = Encoding.UTF8.GetBytes(path.Substring(1) + "-cfg");
+                context.Response.StatusCode = path == "/missing" ? 404 : 200;
+                context.Response.OutputStream.Write(body, 0, body.Length);
+            });
             return url;
         }
 
@@ -271,11 +257,13 @@ namespace GameClient.Tests
         }
 
         [Fact]
-        public void UpdateCheck_FailedOrMissingFetchLeavesNull_AndStillCallsBackOnce()
+        public void UpdateCheck_AFailedFetchOrBadFileLeavesOnlyItsValueNull_AndStillCallsBackOnce()
         {
             string url = Serve();
-            // A server address that is not a string counts as none.
-            Store(data + "/RunResource/pkg", UpdateMgr.localCfgFile, "{\"serverCfgUrl\":\"" + url + "missing\",\"serverCommonUrl\":1}");
+            // A server address that is not a string counts as none; a malformed lang file loses only the list.
+            Store(data + "/RunResource/pkg", UpdateMgr.localCfgFile, "{\"serverCfgUrl\":\"" + url + "missing\",\"serverCommonUrl\":1}",
+                UpdateMgr.langFile, "[\"a\",");
+            Env.Write(data + "/RunResource/config", UpdateMgr.verFileName, "<version><file name=\"a.u\" /></version>");
 
             Assert.Equal(1, Check());
             UpdateMgr update = UpdateMgr.instance;
@@ -285,7 +273,8 @@ namespace GameClient.Tests
             Assert.Null(update.lcoalGlobalFileStr);
             Assert.Null(update.langList);
             Assert.True(At(url + "missing failed code=") >= 0);
-            Assert.Empty(update.sdcardLocalVerXML.Tables);
+            Assert.True(At("file=" + UpdateMgr.langFile) >= 0);
+            Assert.Equal("a.u", update.sdcardLocalVerXML.Tables["file"].Rows[0]["name"]);
         }
 
         // ---- C3 the pkg location ----

@@ -16,9 +16,8 @@ namespace GameLoader.Tests
             GameLog log = new GameLog(LogOutputWay.FILE, dir);
             try
             {
-                // The string overload knows only its own names: "WARIN" and "ALL" add nothing.
+                // The string overload knows only its own names: "WARIN" adds nothing.
                 log.AddLevel("WARIN");
-                log.AddLevel("ALL");
                 log.Warin("dropped-1");
                 log.AddLevel("WARNING");
                 log.AddLevel("EXCEPT");
@@ -35,6 +34,8 @@ namespace GameLoader.Tests
                 UnityEngine.Debug.LogException(new ArgumentException("unity-except-1"));
                 UnityEngine.Debug.LogWarning("dropped-5");
                 UnityEngine.Debug.LogError("Failed to get pixels of splat texture dropped-6");
+                log.AddLevel("ALL");
+                log.Debug("debug-1");
                 log.isCloseReport = true;
                 UnityEngine.Debug.LogError("dropped-7");
                 log.close();
@@ -54,6 +55,7 @@ namespace GameLoader.Tests
                 Assert.Contains("message:unity-error-1", text);
                 Assert.Contains("[SYS_EXCEPT]", text);
                 Assert.Contains("unity-except-1", text);
+                Assert.Contains("] debug-1", text);
             }
             finally
             {

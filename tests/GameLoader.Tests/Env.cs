@@ -75,8 +75,11 @@ namespace GameLoader.Tests
             }
         }
 
-        /// <summary>An HttpListener started on a free loopback port; url is its address ("http://127.0.0.1:port/").</summary>
-        public static HttpListener Listen(out string url)
+        /// <summary>
+        /// A web server on a free loopback port (url: "http://127.0.0.1:port/"): answer fills each
+        /// response on a background thread, until the server is closed.
+        /// </summary>
+        public static HttpListener Serve(out string url, Action<HttpListenerContext> answer)
         {
             TcpListener free = new TcpListener(IPAddress.Loopback, 0);
             free.Start();
@@ -85,6 +88,22 @@ namespace GameLoader.Tests
             HttpListener server = new HttpListener();
             server.Prefixes.Add(url);
             server.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        HttpListenerContext context = server.GetContext();
+                        answer(context);
+                        context.Response.Close();
+                    }
+                }
+                catch (Exception)
+                {
+                    // The server was closed.
+                }
+            }) { IsBackground = true }.Start();
             return server;
         }
 

@@ -24,8 +24,7 @@ namespace GameLoader.Tests
         public void Dispose()
         {
             net.close();
-            // Only the behaviour: the stand-in's PlayerLoop.Clear fails on a game object that has one.
-            UnityEngine.Object.Destroy(NetSocket.mono);
+            PlayerLoop.Clear();
         }
 
         [Fact]
@@ -59,6 +58,12 @@ namespace GameLoader.Tests
             Assert.Equal(new byte[] { 5, 6 }, read.ReadBytes());
             Assert.Equal(1234567890123.0, read.ReadLong());
             Assert.Equal(bytes.Length, read.GetPosition());
+            read.SetPosition(4);
+            Assert.Equal(-2, read.ReadInt());
+            // Beyond a double's 53 bits, the long is written exactly.
+            pack.Get();
+            pack.WriteLongString("1234567890123456789");
+            Assert.Equal("112210F47DE98115", pack.HexString());
         }
 
         private static TcpListener Listen()

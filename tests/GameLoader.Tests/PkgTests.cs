@@ -77,7 +77,10 @@ namespace GameLoader.Tests
             Env.Write(src, "c.txt", "sea");
             Directory.CreateDirectory(Path.Combine(src, "empty"));
             string zip = Path.Combine(dir, "out.zip");
+            // Packing into a larger file already there truncates it.
+            File.WriteAllBytes(zip, new byte[100000]);
             PkgFileUtils.CompressDir(src, zip);
+            Assert.True(new FileInfo(zip).Length < 100000);
 
             string target = Path.Combine(dir, "target");
             List<long> progress = new List<long>();
@@ -173,9 +176,8 @@ namespace GameLoader.Tests
             GameFileSys.Instance.Init(GameFileSys.Instance.fullFileName);
             Assert.Equal("print(2)", FileAccessMgr.LoadText("lua/main.lua"));
 
-            // DecompressToFile puts every entry into the store.
+            // DecompressToFile puts every entry into the store and closes it; a read opens it again.
             PkgFileUtils.DecompressToFile(Zip("res/d.u", "dee"));
-            GameFileSys.Instance.Init(GameFileSys.Instance.fullFileName);
             Assert.Equal("dee", FileAccessMgr.LoadText("res/d.u"));
             Assert.Equal("table", FileAccessMgr.LoadText("data/t.bytes"));
         }
@@ -234,14 +236,14 @@ namespace GameLoader.Tests
             Assert.Equal(new[] { "a/x.txt", "a/y.txt" }, fs.GetFilesByDir("a/"));
             Assert.Equal(new[] { "a/sub/z.txt" }, fs.GetFilesByDir("a\\sub"));
 
-            // A smaller file reuses its old room; a larger one goes after the last file.
+            // Replaced files, smaller or larger, go after the last file.
             Unpack(fs, "a/x.txt", "hi", "b.txt", "a much longer bee");
             fs.Init(pkg);
             Assert.Equal("hi", fs.LoadTextFile("a/x.txt"));
             Assert.Equal("a much longer bee", fs.LoadTextFile("b.txt"));
             Assert.Equal("why", fs.LoadTextFile("a/y.txt"));
-            Assert.Equal(indexOffset + "a much longer bee".Length, BitConverter.ToUInt32(File.ReadAllBytes(pkg), 0));
-            Assert.Equal("hi", Encoding.UTF8.GetString(File.ReadAllBytes(pkg), 4, 2));
+            Assert.Equal(indexOffset + "hia much longer bee".Length, BitConverter.ToUInt32(File.ReadAllBytes(pkg), 0));
+            Assert.Equal("hi", Encoding.UTF8.GetString(File.ReadAllBytes(pkg), (int)indexOffset, 2));
 
             // A missing store is empty and does not throw.
             fs.Init(Path.Combine(dir, "nothing", "pkg"));
@@ -256,10 +258,11 @@ namespace GameLoader.Tests
             string pkg = fs.fullFileName;
             Unpack(fs, "keep.txt", "kept");
 
-            // The next unpack writes over the old index and stops before saving.
+            // The next unpack writes over the old index, replaces keep.txt and stops before saving.
             fs.Open();
             fs.GetAndBackUpIndexInfo();
             SaveFile(fs, "new.txt", "a new file longer than the old index");
+            SaveFile(fs, "keep.txt", "KE");
             fs.Close();
             Assert.True(File.Exists(pkg + ".bak"));
 

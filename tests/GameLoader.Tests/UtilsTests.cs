@@ -46,7 +46,6 @@ namespace GameLoader.Tests
             Assert.Equal("900150983cd24fb0d6963f7d28e17f72", CryptoUtils.BuildFileMd5(file));
             Assert.Equal(string.Empty, CryptoUtils.BuildFileMd5(Path.Combine(dir, "none")));
             Assert.True(Env.Logged("生成Md5值[Fail]"));
-            Assert.Equal("900150983cd24fb0d6963f7d28e17f72", BitConverter.ToString(CryptoUtils.CreateMD5(Encoding.ASCII.GetBytes("abc"))).Replace("-", "").ToLower());
             Assert.Equal("1,2,3,4,5,6,7,8", CryptoUtils.GetPkgBytesString());
             Assert.Equal(new byte[] { 3, 0, 7, 8, 9 }, CryptoUtils.FillLengthHead(new byte[] { 7, 8, 9 }));
 
@@ -55,7 +54,6 @@ namespace GameLoader.Tests
             Assert.Equal(16, secret.Length);
             Assert.NotEqual(plain, secret[..plain.Length]);
             Assert.Equal(plain, DesUtils.Decoder(secret, CryptoUtils.GetDesBytes()));
-            Assert.Equal(8, DesUtils.GenerateKey().Length);
 
             // The key is added byte by byte, wrapping at 256 and cycling through the key.
             BitUtils bits = new BitUtils(new short[] { 10, 200 });

@@ -18,8 +18,7 @@ namespace GameLoader.Tests
 
         public WebTests()
         {
-            server = Env.Listen(out url);
-            new Thread(Serve) { IsBackground = true }.Start();
+            server = Env.Serve(out url, Answer);
         }
 
         public void Dispose()
@@ -27,45 +26,26 @@ namespace GameLoader.Tests
             server.Close();
         }
 
-        private void Serve()
+        private void Answer(HttpListenerContext context)
         {
-            try
+            string path = context.Request.Url.AbsolutePath;
+            byte[] body = Encoding.UTF8.GetBytes("content of " + path);
+            if (path == "/upload")
             {
-                while (true)
-                {
-                    HttpListenerContext context = server.GetContext();
-                    string path = context.Request.Url.AbsolutePath;
-                    byte[] body = Encoding.UTF8.GetBytes("content of " + path);
-                    if (path == "/slow")
-                    {
-                        Thread.Sleep(300);
-                    }
-                    if (path == "/upload")
-                    {
-                        MemoryStream stream = new MemoryStream();
-                        context.Request.InputStream.CopyTo(stream);
-                        uploaded = stream.ToArray();
-                    }
-                    if (path == "/missing")
-                    {
-                        context.Response.StatusCode = 404;
-                    }
-                    context.Response.ContentLength64 = body.Length;
-                    context.Response.OutputStream.Write(body, 0, 8);
-                    context.Response.OutputStream.Flush();
-                    if (path == "/file")
-                    {
-                        // Time for a progress report between the two halves.
-                        Thread.Sleep(200);
-                    }
-                    context.Response.OutputStream.Write(body, 8, body.Length - 8);
-                    context.Response.Close();
-                }
+                MemoryStream stream = new MemoryStream();
+                context.Request.InputStream.CopyTo(stream);
+                uploaded = stream.ToArray();
             }
-            catch (Exception)
+            if (path == "/missing")
             {
-                // The listener was closed.
+                context.Response.StatusCode = 404;
             }
+            context.Response.ContentLength64 = body.Length;
+            context.Response.OutputStream.Write(body, 0, 8);
+            context.Response.OutputStream.Flush();
+            // Time for a progress report between the two halves.
+            Thread.Sleep(200);
+            context.Response.OutputStream.Write(body, 8, body.Length - 8);
         }
 
         [Fact]
@@ -75,7 +55,8 @@ namespace GameLoader.Tests
             int code = -1;
             string text = null;
             int threadId = 0;
-            web.AsyncDownloadString(url + "slow", (c, s) => { code = c; text = s; threadId = Environment.CurrentManagedThreadId; });
+            string progressed = "";
+            web.AsyncDownloadString(url + "slow", (c, s) => { code = c; text = s; threadId = Environment.CurrentManagedThreadId; }, (has, total) => progressed += "s");
             // Busy: a second request is refused without a callback.
             bool refusedCalled = false;
             web.AsyncDownloadData(url + "data", (c, d) => refusedCalled = true);
@@ -88,10 +69,12 @@ namespace GameLoader.Tests
 
             byte[] data = null;
             code = -1;
-            web.AsyncDownloadData(url + "data", (c, d) => { code = c; data = d; });
+            web.AsyncDownloadData(url + "data", (c, d) => { code = c; data = d; }, (has, total) => progressed += "d");
             Assert.True(Env.WaitFor(() => code != -1, DelegateMgr.instance.LateUpdate));
             Assert.Equal(0, code);
             Assert.Equal("content of /data", Encoding.UTF8.GetString(data));
+            // Text and data downloads report progress as file downloads do.
+            Assert.Matches("^s+d+$", progressed);
 
             string local = Path.Combine(dir, "file.txt");
             double progressTotal = 0;

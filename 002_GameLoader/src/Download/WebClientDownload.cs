@@ -80,6 +80,8 @@ namespace GameLoader.Download
                 RemoveEvents();
                 onDataCompleted = onCompleted;
                 webClient.DownloadDataCompleted += onCompletedDownload;
+                webClient.DownloadProgressChanged += onProgresss;
+                DelegateMgr.instance.RegisterLateUpdate(onProgressLateUpdate);
                 webClient.DownloadDataAsync(uri);
             }
             catch (Exception e)
@@ -105,6 +107,8 @@ namespace GameLoader.Download
                 RemoveEvents();
                 onStringCompleted = onCompleted;
                 webClient.DownloadStringCompleted += onCompletedDownload;
+                webClient.DownloadProgressChanged += onProgresss;
+                DelegateMgr.instance.RegisterLateUpdate(onProgressLateUpdate);
                 webClient.DownloadStringAsync(uri);
             }
             catch (Exception e)

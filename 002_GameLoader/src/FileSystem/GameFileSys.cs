@@ -8,9 +8,9 @@ namespace GameLoader.FileSystem
 {
     /// <summary>
     /// The package store: one file (the "pkg") holding the PackageInfo header (IndexOffset), then
-    /// the files' bytes, then the index at IndexOffset. New files are written where the index was,
-    /// so an unpack first copies the index beside the store; a copy still there when the store is
-    /// loaded means an unpack stopped midway, and that copy is the index to trust.
+    /// the files' bytes, then the index at IndexOffset. New and replaced files are written where the
+    /// index was, so an unpack first copies the index beside the store; a copy still there when the
+    /// store is loaded means an unpack stopped midway, and that copy is the index to trust.
     /// </summary>
     public class GameFileSys
     {
@@ -100,24 +100,14 @@ namespace GameLoader.FileSystem
         }
 
         /// <summary>
-        /// Starts an entry. A file that replaces one no larger than the old is written over the old
-        /// room; otherwise it goes after the last file.
+        /// Starts an entry. A new or replacing file goes after the last file, so the old bytes stay
+        /// whole for the backed-up index.
         /// </summary>
         public IndexInfo BeginSaveFile(string fileName, long size)
         {
             IndexInfo info = new IndexInfo();
             info.FileName = fileName;
             info.Offset = dataEnd;
-            info.State = FileState.New;
-            IndexInfo old;
-            if (indexDict.TryGetValue(fileName, out old))
-            {
-                info.State = FileState.Modify;
-                if (size >= 0 && size <= old.Length)
-                {
-                    info.Offset = old.Offset;
-                }
-            }
             return info;
         }
 
@@ -153,6 +143,7 @@ namespace GameLoader.FileSystem
 
         public byte[] LoadFile(string fileName)
         {
+            OpenIfClosed();
             IndexInfo info;
             if (fileStream == null || !indexDict.TryGetValue(fileName, out info))
             {
@@ -182,6 +173,7 @@ namespace GameLoader.FileSystem
 
         public bool IsFileExist(string fileName)
         {
+            OpenIfClosed();
             return indexDict.ContainsKey(fileName);
         }
 
@@ -190,6 +182,7 @@ namespace GameLoader.FileSystem
         /// </summary>
         public List<string> GetFilesByDir(string dir)
         {
+            OpenIfClosed();
             string prefix = dir.Replace('\\', '/').TrimEnd('/') + "/";
             List<string> files = new List<string>();
             foreach (string name in indexDict.Keys)
@@ -200,6 +193,17 @@ namespace GameLoader.FileSystem
                 }
             }
             return files;
+        }
+
+        /// <summary>
+        /// A read on a closed store (closed by an unpack, for one) opens it again from fullFileName.
+        /// </summary>
+        private void OpenIfClosed()
+        {
+            if (IsClosed)
+            {
+                Init(fullFileName);
+            }
         }
 
         private void LoadIndexInfo()

@@ -10,7 +10,5 @@ namespace GameLoader.FileSystem
         public long Offset { get; set; }
 
         public long Length { get; set; }
-
-        public FileState State { get; set; }
     }
 }

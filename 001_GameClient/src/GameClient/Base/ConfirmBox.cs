@@ -6,8 +6,8 @@ using Object = UnityEngine.Object;
 namespace GameClient.Base
 {
     /// <summary>
-    /// The loader's OK/cancel dialog, built like ProgressBar from a prefab under Resources. The
-    /// prefab's OK and cancel buttons call OnOk and OnCancel; without the prefab nothing is shown,
+    /// The loader's OK/cancel dialog, built like ProgressBar from a prefab under Resources. SetSkin
+    /// joins the prefab's OK and cancel buttons to OnOk and OnCancel; without the prefab nothing is shown,
     /// and the callback waits for one of them all the same.
     /// </summary>
     class ConfirmBox
@@ -57,6 +57,8 @@ namespace GameClient.Base
             labOk = tranPanel.FindChild("Button_ok/Label_label").GetComponent<Text>();
             labCancel = tranPanel.FindChild("Button_cancel/Label_label").GetComponent<Text>();
             goCancel = tranPanel.FindChild("Button_cancel").gameObject;
+            tranPanel.FindChild("Button_ok").GetComponent<Button>().onClick.AddListener(OnOk);
+            goCancel.GetComponent<Button>().onClick.AddListener(OnCancel);
         }
 
         /// <summary>

@@ -74,31 +74,34 @@ namespace GameClient.Base
             string serverCfgUrl = null;
             string serverCommonUrl = null;
             configSavePath = FileAccessMgr.runResourcePath + configDir;
-            sdcardLocalVerXML = new DataSet();
-            try
+            lcoalGlobalFileStr = Read(globalCfgFile, () => PkgFileMgr.instance.GetTextFromFileSystem(globalCfgFile));
+            langList = Read(langFile, () =>
             {
-                localCfgFileStr = PkgFileMgr.instance.GetTextFromFileSystem(localCfgFile);
-                lcoalGlobalFileStr = PkgFileMgr.instance.GetTextFromFileSystem(globalCfgFile);
                 string langStr = PkgFileMgr.instance.GetTextFromFileSystem(langFile);
-                langList = string.IsNullOrEmpty(langStr) ? null : JsonMapper.ToObject<string[]>(langStr);
-                if (!string.IsNullOrEmpty(localCfgFileStr))
+                return string.IsNullOrEmpty(langStr) ? null : JsonMapper.ToObject<string[]>(langStr);
+            });
+            localCfgFileStr = Read(localCfgFile, () =>
+            {
+                string localCfgStr = PkgFileMgr.instance.GetTextFromFileSystem(localCfgFile);
+                if (!string.IsNullOrEmpty(localCfgStr))
                 {
-                    JsonData localCfg = JsonMapper.ToObject(localCfgFileStr);
+                    JsonData localCfg = JsonMapper.ToObject(localCfgStr);
                     serverCfgUrl = GetString(localCfg, serverCfgUrlKey);
                     serverCommonUrl = GetString(localCfg, serverCommonUrlKey);
                 }
+                return localCfgStr;
+            });
+            sdcardLocalVerXML = Read(verFileName, () =>
+            {
                 // Lua saves its config files here, and cannot create the folder itself.
                 Directory.CreateDirectory(configSavePath);
+                DataSet verXML = new DataSet();
                 if (File.Exists(configSavePath + verFileName))
                 {
-                    sdcardLocalVerXML.ReadXml(configSavePath + verFileName);
+                    verXML.ReadXml(configSavePath + verFileName);
                 }
-            }
-            catch (Exception ex)
-            {
-                // What was read so far is kept, and the check goes on.
-                GameLog.instance.Error(string.Format("[UpdateMgr.OnLoadPkgFile] message={0},trace={1}", ex.Message, ex.StackTrace));
-            }
+                return verXML;
+            }) ?? new DataSet();
             DownloadString(serverCfgUrl, serverCfg =>
             {
                 serverCfgFileStr = serverCfg;
@@ -110,6 +113,23 @@ namespace GameClient.Base
                         callback();
                 });
             });
+        }
+
+        /// <summary>
+        /// What read gives, or null (logged) when the file fails to read or parse, so one bad file
+        /// loses only its own value and the check goes on.
+        /// </summary>
+        private T Read<T>(string file, Func<T> read) where T : class
+        {
+            try
+            {
+                return read();
+            }
+            catch (Exception ex)
+            {
+                GameLog.instance.Error(string.Format("[UpdateMgr.OnLoadPkgFile] file={0} message={1},trace={2}", file, ex.Message, ex.StackTrace));
+                return null;
+            }
         }
 
         /// <summary>

@@ -20,9 +20,7 @@ namespace GameLoader.FileSystem.Utils
         /// <param name="outputFilePath"></param>
         public static void CompressDir(string sourcePath, string outputFilePath, int zipLevel = 0, bool password = true)
         {
-            // OpenOrCreate does not truncate, so packing into an existing larger file leaves its
-            // old tail bytes after the new archive.
-            FileStream stream = new FileStream(outputFilePath, FileMode.OpenOrCreate);
+            FileStream stream = new FileStream(outputFilePath, FileMode.Create);
             CompressDir(stream, sourcePath, zipLevel, password);
         }
 

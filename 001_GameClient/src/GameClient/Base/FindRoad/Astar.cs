@@ -589,7 +589,7 @@ namespace GameClient.Base.FindRoad
             }
         }
         /// <summary>
-        /// Draws segments between consecutive x,z pairs. The loop bound skips the final segment.
+        /// Draws segments between consecutive x,z pairs.
         /// </summary>
         internal void printPathList(List<int> pathList, Color color)
         {
@@ -597,7 +597,7 @@ namespace GameClient.Base.FindRoad
                 return;
 
             var len = pathList.Count;
-            for (var i = 2; i < len - 1 - 1; i += 2)
+            for (var i = 2; i < len - 1; i += 2)
             {
                 if (i > 0)
                 {

@@ -29,7 +29,7 @@ namespace GameClient.Base.TouchSystem
 
         public override bool IsTouchingUp()
         {
-            return Input.GetMouseButtonUp(0);
+            return Input.GetMouseButtonUp(1);
         }
     }
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Text;
-using System.Threading;
 using GameClient.Base;
 using GameClient.Base.Utils;
 using GameClient.PlatformSdk;

@@ -19,6 +19,12 @@ namespace GameLoader
         private List<LogLevel> levelList;
         private LogWrite logWrite;
         public bool isCloseReport = false;
+        /// <summary>
+        /// Set while this thread writes a line, so the logger's own console errors do not come back
+        /// through the engine's callback as SYS_ lines.
+        /// </summary>
+        [ThreadStatic]
+        private static bool isWriting;
 
         public static GameLog instance;
 
@@ -241,7 +247,15 @@ namespace GameLoader
             {
                 return;
             }
-            logWrite.write(trackInfo, strLevel, log);
+            isWriting = true;
+            try
+            {
+                logWrite.write(trackInfo, strLevel, log);
+            }
+            finally
+            {
+                isWriting = false;
+            }
         }
 
         private void SysLogWrite(LogLevel leve, string strLevel, string log)
@@ -277,7 +291,7 @@ namespace GameLoader
         /// <param name="type"></param>
         void ProcessExceptionReport(string message, string stackTrace, UnityEngine.LogType type)
         {
-            if (!isCloseReport)
+            if (!isCloseReport && !isWriting)
             {
                 // This one Unity message is dropped on purpose before being logged.
                 if (message.IndexOf("Failed to get pixels of splat texture") != -1)
@@ -418,6 +432,12 @@ namespace GameLoader
             {
                 lock (locker)
                 {
+                    // A new day starts a new file.
+                    if (this.streamWriter != null && !DateTime.Now.ToString("yyyyMMdd").Equals(this.curDay))
+                    {
+                        close();
+                        create(this.curDay, fileNo);
+                    }
                     // If create failed or close has run, file output is silently skipped while
                     // console output still happens.
                     if (this.streamWriter == null)

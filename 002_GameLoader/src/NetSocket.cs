@@ -106,6 +106,7 @@ namespace GameLoader
                 isLinking = true;
                 this.ip = ip;
                 this.port = port;
+                Socket lastSocket = socket;
                 //连接服务器
                 if (isUseDNS)
                 {
@@ -118,6 +119,11 @@ namespace GameLoader
                 {
                     socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 }
+                // The socket of an earlier, failed or timed-out attempt is closed once it is replaced.
+                if (lastSocket != null)
+                {
+                    lastSocket.Close();
+                }
                 socket.NoDelay = true;//禁用Nagle算法
                 socket.SendBufferSize = 64000;//64k
                 socket.ReceiveBufferSize = 64000;//64k
@@ -126,12 +132,24 @@ namespace GameLoader
                 UnityEngine.Security.PrefetchSocketPolicy(ip, port);
                 socket.BeginConnect(ip, port, (result) =>
                 {
+                    // A late callback of a replaced socket leaves the current attempt alone.
+                    if (result.AsyncState != socket)
+                    {
+                        return;
+                    }
                     // isLinking is cleared before EndConnect, so OnConnected stops waiting on
                     // success and on failure alike and then decides by connected.
                     isLinking = false;
                     isCloseLog = false;
-                    socket.EndConnect(result);
-                }, null);
+                    try
+                    {
+                        ((Socket)result.AsyncState).EndConnect(result);
+                    }
+                    catch (Exception e)
+                    {
+                        GameLog.instance.Error(String.Format("连接服务器[{0}:{1}][Fail],reason={2}", ip, port, e.Message));
+                    }
+                }, socket);
                 mono.StartCoroutine(OnConnected());
                 GameLog.instance.Info(String.Format("{0}服务器[{1}:{2}][Start]", tryNum > 0 ? "第次" + tryNum + "重连" : "连接", ip, port));
             }
@@ -234,17 +252,20 @@ namespace GameLoader
         }
 
         /// <summary>
-        /// Does nothing unless enableTryLink is set. Otherwise it retries up to maxTryNum times and
-        /// then reports Failed. With 3, the fourth consecutive failure reports Failed.
+        /// Without enableTryLink a failed connect reports Failed at once. Otherwise it retries up to
+        /// maxTryNum times and then reports Failed. With 3, the fourth consecutive failure reports
+        /// Failed.
         /// </summary>
         private void tryConnect()
         {
             if (!enableTryLink)
             {
+                this.isLinking = false;
+                callbackNetStatus(NetStatus.Failed);
                 return;
             }
             this.isLinking = false;
-            this.isReceive = false;
+            this.stopReceive();
             if (tryNum + 1 <= maxTryNum)
             {
                 tryNum++;
@@ -329,6 +350,12 @@ namespace GameLoader
                 GameLog.instance.Info("数据为空，无法发送给服务器！");
                 return;
             }
+            // The 2-byte length prefix holds at most short.MaxValue.
+            if (data.Length > short.MaxValue)
+            {
+                GameLog.instance.Error(String.Format("数据长度={0}超过{1}，无法发送给服务器！", data.Length, short.MaxValue));
+                return;
+            }
             if (!connected)
             {
                 if (!isCloseLog)
@@ -374,15 +401,27 @@ namespace GameLoader
         private void onBeginSend(IAsyncResult result)
         {
             this.sendPackTime = Environment.TickCount;
+            try
+            {
+                socket.EndSend(result);
+            }
+            catch (Exception e)
+            {
+                GameLog.instance.Error(String.Format("[send] 服务器[{0}:{1}][Fail],reason={2}", ip, port, e.Message));
+            }
             if (isTraceLog)
             {
                 byte[] data = (byte[])result.AsyncState;
-                Array.Copy(data, 2, msgNoBuffer, 0, msgNoBuffer.Length);
-                Array.Reverse(msgNoBuffer);
-                short msgNo = BitConverter.ToInt16(msgNoBuffer, 0);
-                if (logMsgNoList.Contains(msgNo))
+                // Sends complete on several threads at once, and they share msgNoBuffer.
+                lock (msgNoBuffer)
                 {
-                    GameLog.instance.Info(String.Format("发送协议包={0},sendPackTime={1},receivePackTime={2},timeout={3},closeTimeout={4}", msgNo, this.sendPackTime, this.receivePackTime, this.sendPackTime - this.receivePackTime, this.closeTimeout));
+                    Array.Copy(data, 2, msgNoBuffer, 0, msgNoBuffer.Length);
+                    Array.Reverse(msgNoBuffer);
+                    short msgNo = BitConverter.ToInt16(msgNoBuffer, 0);
+                    if (logMsgNoList.Contains(msgNo))
+                    {
+                        GameLog.instance.Info(String.Format("发送协议包={0},sendPackTime={1},receivePackTime={2},timeout={3},closeTimeout={4}", msgNo, this.sendPackTime, this.receivePackTime, this.sendPackTime - this.receivePackTime, this.closeTimeout));
+                    }
                 }
             }
 
@@ -423,6 +462,7 @@ namespace GameLoader
                 {
                     if (!connected)
                     {
+                        Thread.Sleep(10);
                         continue;
                     }
                     if (msgLen == 0)
@@ -461,7 +501,16 @@ namespace GameLoader
                         int waitReadNum = msgLen - readNum;
                         if (waitReadNum > 0)
                         {
-                            readNum += socket.Receive(bodyBuffer, readNum, waitReadNum, SocketFlags.None);
+                            int num = socket.Receive(bodyBuffer, readNum, waitReadNum, SocketFlags.None);
+                            // 0 means the peer closed the connection mid-packet.
+                            if (num == 0)
+                            {
+                                msgLen = 0;
+                                readNum = 0;
+                                socket.Close();
+                                continue;
+                            }
+                            readNum += num;
                             receivePackTime = Environment.TickCount;
                         }
                         else

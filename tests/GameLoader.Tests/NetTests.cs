@@ -135,6 +135,12 @@ namespace GameLoader.Tests
             TcpListener server = Listen();
             int port = Port(server);
             server.Stop();
+            // Without auto-reconnect one refused try reports Failed, and its reason is logged.
+            net.connect("127.0.0.1", port);
+            Assert.True(Env.WaitFor(() => statuses.Count > 0, PlayerLoop.Step));
+            Assert.Equal(new[] { 1 }, statuses);
+            Assert.True(Env.Logged("连接服务器[127.0.0.1:" + port + "][Fail]"));
+            statuses.Clear();
             net.maxTryNum = 2;
             net.enableTryLink = true;
             net.connect("127.0.0.1", port);
@@ -148,6 +154,46 @@ namespace GameLoader.Tests
             Assert.Equal(2, statuses[0]);
             Assert.True(Env.WaitFor(() => statuses.Count > 1, PlayerLoop.Step));
             Assert.Equal(1, statuses[1]);
+        }
+
+        [Fact]
+        public void NetSocket_PeerClosesMidPacket_ThenAReconnectFailsOnce_AndReceivesAgain()
+        {
+            TcpListener server = Listen();
+            int port = Port(server);
+            List<short> received = new List<short>();
+            net.RecivePackListener(p => received.Add(p.ReadShort()));
+            net.enableTryLink = true;
+            net.connect("127.0.0.1", port);
+            Assert.True(Env.WaitFor(() => statuses.Count > 0, PlayerLoop.Step));
+            using (TcpClient client = server.AcceptTcpClient())
+            {
+                // One byte of a 4-byte body, then the peer closes.
+                client.GetStream().Write(new byte[] { 0, 4, 1 }, 0, 3);
+            }
+            Assert.True(Env.WaitFor(() => !net.connected));
+
+            // A send reconnects: the first try is refused, the retry gets through.
+            server.Stop();
+            int from = Env.LogCount;
+            net.send(new byte[] { 1 });
+            Assert.True(Env.WaitFor(() => Env.LoggedAt("[Fail]", from) >= 0));
+            server = new TcpListener(IPAddress.Loopback, port);
+            server.Start();
+            try
+            {
+                Assert.True(Env.WaitFor(() => statuses.Count == 3, PlayerLoop.Step));
+                Assert.Equal(new[] { 0, 2, 0 }, statuses);
+                using (TcpClient client = server.AcceptTcpClient())
+                {
+                    client.GetStream().Write(new byte[] { 0, 2, 0, 9 }, 0, 4);
+                    Assert.True(Env.WaitFor(() => received.Count == 1, net.handlerRecivePack));
+                }
+            }
+            finally
+            {
+                server.Stop();
+            }
         }
     }
 }

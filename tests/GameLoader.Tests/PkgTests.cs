@@ -142,6 +142,9 @@ namespace GameLoader.Tests
             Assert.True(PkgFileUtils.UnpackFiles(zip, outDir));
             Assert.Equal("1111", File.ReadAllText(outDir + "one.txt"));
             Assert.False(PkgFileUtils.UnpackFiles(Path.Combine(dir, "missing.zip"), outDir));
+            // A folder given without a trailing separator gets the files inside it.
+            Assert.True(PkgFileUtils.UnpackFiles(zip, Path.Combine(dir, "bare")));
+            Assert.Equal("1111", File.ReadAllText(Path.Combine(dir, "bare", "one.txt")));
         }
 
         [Fact]
@@ -215,6 +218,8 @@ namespace GameLoader.Tests
             GameFileSys fs = GameFileSys.Instance;
             string pkg = fs.fullFileName;
             Assert.True(fs.IsClosed);
+            // Clearing a header leaves the header size that every store reads.
+            new PackageInfo().Clear();
             Unpack(fs, "a/x.txt", "hello store", "a/y.txt", "why", "a/sub/z.txt", "zed", "b.txt", "bee");
             fs.Close();
             Assert.True(fs.IsClosed);

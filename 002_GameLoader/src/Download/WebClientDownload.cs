@@ -297,7 +297,7 @@ namespace GameLoader.Download
                 {
                     if (callback != null)
                     {
-                        callback(1, localAbsPath);
+                        callback(1, localPath);
                     }
                 }
             }

@@ -17,6 +17,11 @@ namespace GameLoader.FileSystem
 
         static public int GetPackageSize()
         {
+            // Clear marks the size as not known; it is measured again here.
+            if (m_packageSize < 0)
+            {
+                m_packageSize = Marshal.SizeOf(typeof(UInt32));
+            }
             return m_packageSize;
         }
 

@@ -59,7 +59,8 @@ namespace GameLoader.FileSystem.Utils
             var tFilePath = filePath.Replace("\\", "/");
             var tDirectory = Path.GetDirectoryName(tFilePath);
 
-            if (!Directory.Exists(tDirectory))
+            // A bare file name has no folder to create.
+            if (!string.IsNullOrEmpty(tDirectory) && !Directory.Exists(tDirectory))
             {
                 Directory.CreateDirectory(tDirectory);
             }
@@ -79,7 +80,7 @@ namespace GameLoader.FileSystem.Utils
             var tFilePath = filePath.Replace("\\", "/");
             var tDirectory = Path.GetDirectoryName(tFilePath);
 
-            if (!Directory.Exists(tDirectory))
+            if (!string.IsNullOrEmpty(tDirectory) && !Directory.Exists(tDirectory))
             {
                 Directory.CreateDirectory(tDirectory);
             }
@@ -95,19 +96,21 @@ namespace GameLoader.FileSystem.Utils
         {
             var tDirectory = Path.GetDirectoryName(path);
 
-            if (!Directory.Exists(tDirectory))
+            if (!string.IsNullOrEmpty(tDirectory) && !Directory.Exists(tDirectory))
             {
                 Directory.CreateDirectory(tDirectory);
             }
 
-            FileStream fs = new FileStream(path, FileMode.Create);
-            //格式化数据流
-            IFormatter iFormatter = new BinaryFormatter();
-            //序列数据
-            iFormatter.Serialize(fs, data);
+            using (FileStream fs = new FileStream(path, FileMode.Create))
+            {
+                //格式化数据流
+                IFormatter iFormatter = new BinaryFormatter();
+                //序列数据
+                iFormatter.Serialize(fs, data);
 
-            //关闭文件流
-            fs.Close();
+                //关闭文件流
+                fs.Close();
+            }
         }
 
         /// <summary>
@@ -118,18 +121,19 @@ namespace GameLoader.FileSystem.Utils
             try
             {
                 //打开文件流
-                FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read);
+                using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read))
+                {
+                    //格式化数据流
+                    BinaryFormatter iFormatter = new BinaryFormatter();
 
-                //格式化数据流
-                BinaryFormatter iFormatter = new BinaryFormatter();
+                    //序列数据
+                    T data = (T)iFormatter.Deserialize(fs);
 
-                //序列数据
-                T data = (T)iFormatter.Deserialize(fs);
+                    //关闭文件流
+                    fs.Close();
 
-                //关闭文件流
-                fs.Close();
-
-                return data;
+                    return data;
+                }
             }
             catch (Exception ex)
             {

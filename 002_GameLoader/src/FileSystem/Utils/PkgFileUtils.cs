@@ -20,8 +20,10 @@ namespace GameLoader.FileSystem.Utils
         /// <param name="outputFilePath"></param>
         public static void CompressDir(string sourcePath, string outputFilePath, int zipLevel = 0, bool password = true)
         {
-            FileStream stream = new FileStream(outputFilePath, FileMode.Create);
-            CompressDir(stream, sourcePath, zipLevel, password);
+            using (FileStream stream = new FileStream(outputFilePath, FileMode.Create))
+            {
+                CompressDir(stream, sourcePath, zipLevel, password);
+            }
         }
 
 
@@ -55,44 +57,50 @@ namespace GameLoader.FileSystem.Utils
             if (File.Exists(zipFilePath))
             {
                 FileStream stream = File.OpenRead(zipFilePath);
-
-                // The index is backed up before any entry is written and the backup is cleaned
-                // only after SaveIndexInfo, so an exception midway leaves the backup in place.
-                GameFileSys.Instance.Open();
-                GameFileSys.Instance.GetAndBackUpIndexInfo();
-                using (ZipInputStream zipInputStream = new ZipInputStream(stream))
+                try
                 {
-                    // The password must match the one used by CompressDir, otherwise entries
-                    // cannot be read.
-                    zipInputStream.Password = CryptoUtils.GetPkgBytesString();
-                    ZipEntry firstEntry;
-                    //逐一读取文件
-                    while ((firstEntry = zipInputStream.GetNextEntry()) != null && !FileAccessMgr.isCancelDecompress)
+                    // The index is backed up before any entry is written and the backup is cleaned
+                    // only after SaveIndexInfo, so an exception midway leaves the backup in place.
+                    GameFileSys.Instance.Open();
+                    GameFileSys.Instance.GetAndBackUpIndexInfo();
+                    using (ZipInputStream zipInputStream = new ZipInputStream(stream))
                     {
-                        if (!firstEntry.IsDirectory)
+                        // The password must match the one used by CompressDir, otherwise entries
+                        // cannot be read.
+                        zipInputStream.Password = CryptoUtils.GetPkgBytesString();
+                        ZipEntry firstEntry;
+                        //逐一读取文件
+                        while ((firstEntry = zipInputStream.GetNextEntry()) != null && !FileAccessMgr.isCancelDecompress)
                         {
-                            string fileName = firstEntry.Name;
-                            if (!string.IsNullOrEmpty(fileName))
+                            if (!firstEntry.IsDirectory)
                             {
-                                // The entry size is passed ahead of the data; an entry whose
-                                // header has no size may report -1 here.
-                                IndexInfo indexInfo = GameFileSys.Instance.BeginSaveFile(fileName, firstEntry.Size);
-                                byte[] data = new byte[2048];
-                                int size;
-                                while ((size = zipInputStream.Read(data, 0, data.Length)) > 0)
+                                string fileName = firstEntry.Name;
+                                if (!string.IsNullOrEmpty(fileName))
                                 {
-                                    GameFileSys.Instance.WriteFile(indexInfo, data, 0, size);
+                                    // The entry size is passed ahead of the data; an entry whose
+                                    // header has no size may report -1 here.
+                                    IndexInfo indexInfo = GameFileSys.Instance.BeginSaveFile(fileName, firstEntry.Size);
+                                    byte[] data = new byte[2048];
+                                    int size;
+                                    while ((size = zipInputStream.Read(data, 0, data.Length)) > 0)
+                                    {
+                                        GameFileSys.Instance.WriteFile(indexInfo, data, 0, size);
+                                    }
+                                    GameFileSys.Instance.EndSaveFile(indexInfo);
                                 }
-                                GameFileSys.Instance.EndSaveFile(indexInfo);
                             }
                         }
                     }
+                    // This also runs after a cancel, so a cancelled unpack saves an index holding only
+                    // the entries written so far.
+                    GameFileSys.Instance.SaveIndexInfo();
+                    GameFileSys.Instance.CleanBackUpIndex();
                 }
-                // This also runs after a cancel, so a cancelled unpack saves an index holding only
-                // the entries written so far.
-                GameFileSys.Instance.SaveIndexInfo();
-                GameFileSys.Instance.CleanBackUpIndex();
-                GameFileSys.Instance.Close();
+                finally
+                {
+                    stream.Close();
+                    GameFileSys.Instance.Close();
+                }
             }
             else
             {
@@ -112,52 +120,80 @@ namespace GameLoader.FileSystem.Utils
             if (File.Exists(zipFilePath))
             {
                 FileStream stream = File.OpenRead(zipFilePath);
-
-                GameFileSys.Instance.Open();
-                GameFileSys.Instance.GetAndBackUpIndexInfo();
-                using (ZipInputStream zipInputStream = new ZipInputStream(stream))
+                try
                 {
-                    ZipEntry firstEntry;
-                    // The total is the compressed file length, so the reported ratio tracks
-                    // compressed bytes and stays comparable with zipInputStream.Position.
-                    long totalSize = stream.Length;
-                    zipInputStream.Password = CryptoUtils.GetPkgBytesString();
-                    //逐一读取文件
-                    while ((firstEntry = zipInputStream.GetNextEntry()) != null && !FileAccessMgr.isCancelDecompress)
+                    GameFileSys.Instance.Open();
+                    GameFileSys.Instance.GetAndBackUpIndexInfo();
+                    using (ZipInputStream zipInputStream = new ZipInputStream(stream))
                     {
-                        //不解包文件夹
-                        if (!firstEntry.IsDirectory)
+                        ZipEntry firstEntry;
+                        // The total is the compressed file length, so the reported ratio tracks
+                        // compressed bytes and stays comparable with zipInputStream.Position.
+                        long totalSize = stream.Length;
+                        zipInputStream.Password = CryptoUtils.GetPkgBytesString();
+                        //逐一读取文件
+                        while ((firstEntry = zipInputStream.GetNextEntry()) != null && !FileAccessMgr.isCancelDecompress)
                         {
-                            string fileName = firstEntry.Name;
-
-                            if (!string.IsNullOrEmpty(fileName))
+                            //不解包文件夹
+                            if (!firstEntry.IsDirectory)
                             {
-                                byte[] data = new byte[2048];
-                                int size = 0;
+                                string fileName = firstEntry.Name;
 
-                                // The match is case-sensitive, so ".U" or ".BIN" entries land in
-                                // the store instead.
-                                if (fileName.EndsWith(".u") || fileName.EndsWith(".bin"))
+                                if (!string.IsNullOrEmpty(fileName))
                                 {
-                                    string outPutPath = Path.Combine(targetPath, fileName);
+                                    byte[] data = new byte[2048];
+                                    int size = 0;
 
-                                    // Entries whose resolved path leaves targetPath, for example
-                                    // through "..", are logged and skipped rather than written.
-                                    if (!IsUnderDir(targetPath, outPutPath))
+                                    // The match is case-sensitive, so ".U" or ".BIN" entries land in
+                                    // the store instead.
+                                    if (fileName.EndsWith(".u") || fileName.EndsWith(".bin"))
                                     {
-                                        GameLog.instance.Error("Zip entry outside target dir: " + fileName);
-                                        continue;
-                                    }
+                                        string outPutPath = Path.Combine(targetPath, fileName);
 
-                                    // With isOverride false, existing files are kept, and new
-                                    // files are written to a temporary name first and then
-                                    // renamed, so an interrupted write never leaves a partial file
-                                    // under the final name.
-                                    if (!isOverride)
-                                    {
-                                        if (File.Exists(outPutPath))
-                                        {   //已存在 不做覆盖
+                                        // Entries whose resolved path leaves targetPath, for example
+                                        // through "..", are logged and skipped rather than written.
+                                        if (!IsUnderDir(targetPath, outPutPath))
+                                        {
+                                            GameLog.instance.Error("Zip entry outside target dir: " + fileName);
                                             continue;
+                                        }
+
+                                        // With isOverride false, existing files are kept, and new
+                                        // files are written to a temporary name first and then
+                                        // renamed, so an interrupted write never leaves a partial file
+                                        // under the final name.
+                                        if (!isOverride)
+                                        {
+                                            if (File.Exists(outPutPath))
+                                            {   //已存在 不做覆盖
+                                                continue;
+                                            }
+                                            else
+                                            {
+                                                string fileDir = Path.GetDirectoryName(outPutPath);
+                                                if (!string.IsNullOrEmpty(fileDir) && !Directory.Exists(fileDir))
+                                                {
+                                                    Directory.CreateDirectory(fileDir);
+                                                }
+
+                                                string tempPath = outPutPath + "_tempfile";
+                                                // A temporary file left over from an earlier
+                                                // interrupted run would otherwise make File.Create
+                                                // reuse it; it is removed first.
+                                                if (File.Exists(tempPath))
+                                                {
+                                                    File.Delete(tempPath);
+                                                }
+
+                                                using (FileStream outStream = File.Create(tempPath))
+                                                {
+                                                    while ((size = zipInputStream.Read(data, 0, data.Length)) > 0)
+                                                    {
+                                                        outStream.Write(data, 0, size);
+                                                    }
+                                                }
+                                                File.Move(tempPath, outPutPath);
+                                            }
                                         }
                                         else
                                         {
@@ -167,62 +203,40 @@ namespace GameLoader.FileSystem.Utils
                                                 Directory.CreateDirectory(fileDir);
                                             }
 
-                                            string tempPath = outPutPath + "_tempfile";
-                                            // A temporary file left over from an earlier
-                                            // interrupted run would otherwise make File.Create
-                                            // reuse it; it is removed first.
-                                            if (File.Exists(tempPath))
-                                            {
-                                                File.Delete(tempPath);
-                                            }
-
-                                            using (FileStream outStream = File.Create(tempPath))
+                                            using (FileStream outStream = File.Create(outPutPath))
                                             {
                                                 while ((size = zipInputStream.Read(data, 0, data.Length)) > 0)
                                                 {
                                                     outStream.Write(data, 0, size);
                                                 }
                                             }
-                                            File.Move(tempPath, outPutPath);
                                         }
                                     }
                                     else
                                     {
-                                        string fileDir = Path.GetDirectoryName(outPutPath);
-                                        if (!string.IsNullOrEmpty(fileDir) && !Directory.Exists(fileDir))
-                                        {
-                                            Directory.CreateDirectory(fileDir);
-                                        }
+                                        IndexInfo indexInfo = GameFileSys.Instance.BeginSaveFile(fileName, firstEntry.Size);
 
-                                        using (FileStream outStream = File.Create(outPutPath))
+                                        while ((size = zipInputStream.Read(data, 0, data.Length)) > 0)
                                         {
-                                            while ((size = zipInputStream.Read(data, 0, data.Length)) > 0)
-                                            {
-                                                outStream.Write(data, 0, size);
-                                            }
+                                            GameFileSys.Instance.WriteFile(indexInfo, data, 0, size);
                                         }
+                                        GameFileSys.Instance.EndSaveFile(indexInfo);
                                     }
+                                    // Progress is reported after each written file, not for
+                                    // directories or skipped entries.
+                                    HandlerProgress(progress, zipInputStream.Position, totalSize);
                                 }
-                                else
-                                {
-                                    IndexInfo indexInfo = GameFileSys.Instance.BeginSaveFile(fileName, firstEntry.Size);
-
-                                    while ((size = zipInputStream.Read(data, 0, data.Length)) > 0)
-                                    {
-                                        GameFileSys.Instance.WriteFile(indexInfo, data, 0, size);
-                                    }
-                                    GameFileSys.Instance.EndSaveFile(indexInfo);
-                                }
-                                // Progress is reported after each written file, not for
-                                // directories or skipped entries.
-                                HandlerProgress(progress, zipInputStream.Position, totalSize);
                             }
                         }
                     }
+                    GameFileSys.Instance.SaveIndexInfo();
+                    GameFileSys.Instance.CleanBackUpIndex();
                 }
-                GameFileSys.Instance.SaveIndexInfo();
-                GameFileSys.Instance.CleanBackUpIndex();
-                GameFileSys.Instance.Close();
+                finally
+                {
+                    stream.Close();
+                    GameFileSys.Instance.Close();
+                }
             }
             else
             {
@@ -426,7 +440,8 @@ namespace GameLoader.FileSystem.Utils
         /// <param name="filename">要生成的压缩文件</param>
         /// <param name="directory">要压缩的目录</param>
         /// <param name="fileFilter">过滤</param>
-        public static void PackFiles(string filename, string directory, string fileFilter)
+        /// <returns>操作状态</returns>
+        public static bool PackFiles(string filename, string directory, string fileFilter)
         {
             try
             {
@@ -434,10 +449,12 @@ namespace GameLoader.FileSystem.Utils
                 fastZip.CreateEmptyDirectories = true;
                 fastZip.CreateZip(filename, directory, false, fileFilter);
                 fastZip = null;
+                return true;
             }
             catch (System.Exception e)
             {
                 GameLog.instance.Except(e);
+                return false;
             }
         }
 
@@ -497,45 +514,49 @@ namespace GameLoader.FileSystem.Utils
             {
                 if (!Directory.Exists(dir))
                     Directory.CreateDirectory(dir);
+                // Entry names are appended to dir, so it ends with a separator.
+                dir = dir.TrimEnd('/', '\\') + "/";
 
-                ZipInputStream zipInputStream = new ZipInputStream(File.OpenRead(file));
-                ZipEntry firstEntry;
-                //解压
-                while ((firstEntry = zipInputStream.GetNextEntry()) != null)
+                using (ZipInputStream zipInputStream = new ZipInputStream(File.OpenRead(file)))
                 {
-                    if (HasParentSegment(firstEntry.Name))
+                    ZipEntry firstEntry;
+                    //解压
+                    while ((firstEntry = zipInputStream.GetNextEntry()) != null)
                     {
-                        GameLog.instance.Error("Zip entry outside target dir: " + firstEntry.Name);
-                        continue;
-                    }
-
-                    string directoryName = Path.GetDirectoryName(firstEntry.Name);
-                    string fileName = Path.GetFileName(firstEntry.Name);
-                    if (directoryName != String.Empty)
-                    {
-                        // The directory part comes from the entry name, so it is created relative
-                        // to dir, not to the working folder.
-                        Directory.CreateDirectory(dir + directoryName);
-                    }
-                    if (fileName != String.Empty)
-                    {
-                        FileStream up = File.Create(dir + firstEntry.Name);
-                        int size = 2048;
-                        byte[] data = new byte[2048];
-                        while (true)
+                        if (HasParentSegment(firstEntry.Name))
                         {
-                            size = zipInputStream.Read(data, 0, data.Length);
-                            if (size > 0)
-                            {
-                                up.Write(data, 0, size);
-                            }
-                            else
-                            { break; }
+                            GameLog.instance.Error("Zip entry outside target dir: " + firstEntry.Name);
+                            continue;
                         }
-                        up.Close();
+
+                        string directoryName = Path.GetDirectoryName(firstEntry.Name);
+                        string fileName = Path.GetFileName(firstEntry.Name);
+                        if (directoryName != String.Empty)
+                        {
+                            // The directory part comes from the entry name, so it is created relative
+                            // to dir, not to the working folder.
+                            Directory.CreateDirectory(dir + directoryName);
+                        }
+                        if (fileName != String.Empty)
+                        {
+                            using (FileStream up = File.Create(dir + firstEntry.Name))
+                            {
+                                int size = 2048;
+                                byte[] data = new byte[2048];
+                                while (true)
+                                {
+                                    size = zipInputStream.Read(data, 0, data.Length);
+                                    if (size > 0)
+                                    {
+                                        up.Write(data, 0, size);
+                                    }
+                                    else
+                                    { break; }
+                                }
+                            }
+                        }
                     }
                 }
-                zipInputStream.Close();
                 return true;
             }
             catch (System.Exception e)

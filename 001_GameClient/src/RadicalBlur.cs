@@ -29,9 +29,8 @@ public class RadicalBlur : MonoBehaviour {
             UnityEngine.Shader sampleShader = Shader.Find("BRABEREL/PostProcess/Downsample4x"); ;
             UnityEngine.Shader blurShader = Shader.Find("BRABEREL/PostProcess/RadicalBlur");
             UnityEngine.Shader combineShader = Shader.Find("BRABEREL/PostProcess/RadicalCombine");
-            // Shader.Find may return null, and isSupported is read from all three without a null
-            // check.
-            if (sampleShader.isSupported && blurShader.isSupported && combineShader.isSupported)
+            // Shader.Find returns null for a shader left out of the build: that counts as unsupported.
+            if (sampleShader != null && sampleShader.isSupported && blurShader != null && blurShader.isSupported && combineShader != null && combineShader.isSupported)
             {
                 _Downsample = new Material(sampleShader);
                 _Downsample.hideFlags = HideFlags.DontSave;
@@ -52,6 +51,12 @@ public class RadicalBlur : MonoBehaviour {
 
     void OnRenderImage(RenderTexture src, RenderTexture dest)
     {
+        // Without the materials (Init returned false) the image passes through unblurred.
+        if (_Downsample == null)
+        {
+            Graphics.Blit(src, dest);
+            return;
+        }
         int sw = src.width / 4;
         int sh = src.height / 4;
         // Aspect ratio divided by _WidthScale; at 1920x1080 with a scale of 1 this is about 1.78.

@@ -143,6 +143,10 @@ namespace UnityEngine
         public static void Blit(Texture source, RenderTexture dest, Material mat)
         {
         }
+
+        public static void Blit(Texture source, RenderTexture dest)
+        {
+        }
     }
 
     public class Font : Object

@@ -570,6 +570,12 @@ namespace GameClient.Tests
                 Assert.Equal(1f / 1920f, Render(blur, "_Downsample", src).GetVector("_Offset").x, 6);
                 Texture blurred = Render(blur, "_Combine", src).GetTexture("_Blur");
                 Assert.Equal(new[] { 480, 480 }, new[] { blurred.width, blurred.height });
+                // Without image effects Init fails; the image passes through unblurred.
+                SystemInfo.supportsImageEffects = false;
+                blur = Node("camera", null, typeof(RadicalBlur)).GetComponent<RadicalBlur>();
+                PlayerLoop.Step();
+                Assert.Null(Render(blur, "_RadicalBlur", src));
+                SystemInfo.supportsImageEffects = true;
 
                 Ripple ripple = Node("camera", null, typeof(Ripple)).GetComponent<Ripple>();
                 ripple.Init(name => null);
@@ -591,6 +597,7 @@ namespace GameClient.Tests
             finally
             {
                 ChangeColor.GetShader = null;
+                SystemInfo.supportsImageEffects = true;
                 PlayerLoop.Clear();
             }
         }

@@ -78,6 +78,24 @@ namespace GameClient.Tests
             PlayerLoop.Clear();
         }
 
+        private const string BarPanel = "Canvas/Container_ProgressBarPanel/Container_ProgressBar/";
+
+        /// <summary>A loading bar skin with the children its SetSkin finds; the background holds bg.</summary>
+        private static GameObject ProgressBarSkin(params Type[] bg)
+        {
+            GameObject skin = Node("ProgressBar", null);
+            GameObject canvas = Node("Canvas", skin, typeof(Canvas), typeof(RectTransform));
+            canvas.GetComponent<RectTransform>().sizeDelta = new Vector2(1280, 720);
+            GameObject bar = Node("Container_ProgressBar", Node("Container_ProgressBarPanel", canvas));
+            Node("Container_bg", bar, bg);
+            GameObject bottom = Node("Container_buttom", bar);
+            Node("Label_label", bottom, typeof(Text));
+            Node("Image_jindu01", bottom, typeof(Image), typeof(RectTransform));
+            Node("Image_jindu02", bottom, typeof(Image), typeof(RectTransform)).GetComponent<RectTransform>().sizeDelta = new Vector2(40, 10);
+            Node("Image_jinduguang", bottom, typeof(Image), typeof(RectTransform)).GetComponent<RectTransform>().sizeDelta = new Vector2(20, 10);
+            return skin;
+        }
+
         private static string Text(GameObject root, string path)
         {
             return root.transform.FindChild(path).GetComponent<Text>().text;
@@ -211,19 +229,12 @@ namespace GameClient.Tests
                 Assert.Null(bar.prefab);
                 bar.UpdateProgress(0.5f);
 
-                GameObject skin = Node("ProgressBar", null);
-                GameObject canvas = Node("Canvas", skin, typeof(Canvas), typeof(RectTransform));
-                canvas.GetComponent<RectTransform>().sizeDelta = new Vector2(1280, 720);
-                GameObject bar2 = Node("Container_ProgressBar", Node("Container_ProgressBarPanel", canvas));
-                Node("Container_bg", bar2);
-                GameObject bottom = Node("Container_buttom", bar2);
-                Node("Label_label", bottom, typeof(Text));
-                RectTransform body = Node("Image_jindu01", bottom, typeof(Image), typeof(RectTransform)).GetComponent<RectTransform>();
-                RectTransform cap = Node("Image_jindu02", bottom, typeof(Image), typeof(RectTransform)).GetComponent<RectTransform>();
-                RectTransform glow = Node("Image_jinduguang", bottom, typeof(Image), typeof(RectTransform)).GetComponent<RectTransform>();
-                cap.sizeDelta = new Vector2(40, 10);
-                glow.sizeDelta = new Vector2(20, 10);
-                const string label = "Canvas/Container_ProgressBarPanel/Container_ProgressBar/Container_buttom/Label_label";
+                GameObject skin = ProgressBarSkin();
+                GameObject bottom = skin.transform.FindChild(BarPanel + "Container_buttom").gameObject;
+                RectTransform body = bottom.transform.FindChild("Image_jindu01").GetComponent<RectTransform>();
+                RectTransform cap = bottom.transform.FindChild("Image_jindu02").GetComponent<RectTransform>();
+                RectTransform glow = bottom.transform.FindChild("Image_jinduguang").GetComponent<RectTransform>();
+                const string label = BarPanel + "Container_buttom/Label_label";
 
                 bar.UpdateSkin(skin);
                 Assert.Equal("0%", Text(skin, label));
@@ -264,14 +275,21 @@ namespace GameClient.Tests
                 bar.VisableContent(false);
                 Assert.False(bottom.activeSelf);
                 bar.LoadProgressBarBg();
-                Assert.NotNull(skin.transform.FindChild("Canvas/Container_ProgressBarPanel/Container_ProgressBar/Container_bg").GetComponent<Image>().sprite);
+                Assert.NotNull(skin.transform.FindChild(BarPanel + "Container_bg").GetComponent<Image>().sprite);
+
+                // A new skin destroys the old; its background already holds an Image, which shows the picture.
+                GameObject next = ProgressBarSkin(typeof(Image));
+                bar.UpdateSkin(next);
+                Assert.True(skin == null);
+                bar.LoadProgressBarBg();
+                Assert.NotNull(next.transform.FindChild(BarPanel + "Container_bg").GetComponent<Image>().sprite);
 
                 bar.UpdateSkin(null);
                 Assert.True(Env.Logged("[ProgressBar]皮肤为空"));
                 bar.Dispose();
                 Assert.Null(bar.prefab);
                 bar.UpdateTip("after");
-                Assert.Equal("0%", Text(skin, label));
+                Assert.Equal("0%", Text(next, label));
             }
             finally
             {

@@ -213,7 +213,8 @@ namespace GameClient.Base
                 newestBg = bg;
             }
             //加载完图之后，需要等比适配Image的容器尺寸
-            if (goBg.GetComponent<Image>() == null)
+            imageBg = goBg.GetComponent<Image>();
+            if (imageBg == null)
             {
                 imageBg = goBg.AddComponent<Image>();
             }
@@ -234,8 +235,9 @@ namespace GameClient.Base
                 Debug.LogError("[ProgressBar]皮肤为空，无法更换！");
                 return;
             }
-            // Dispose clears every cached reference; SetSkin must then find them again on the new
-            // skin.
+            // The old skin is destroyed; Dispose clears every cached reference, and SetSkin must
+            // then find them again on the new skin.
+            Object.Destroy(prefab);
             Dispose();
             prefab = skin;
             SetSkin();

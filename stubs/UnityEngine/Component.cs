@@ -7,6 +7,7 @@ namespace UnityEngine
     public class Component : Object
     {
         public GameObject gameObject { get; internal set; }
+        internal bool asleep;
 
         public Transform transform { get { return gameObject.transform; } }
 

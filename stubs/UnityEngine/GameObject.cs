@@ -46,6 +46,11 @@ namespace UnityEngine
             active = value;
             foreach (Component c in components.ToArray())
             {
+                if (value && c.asleep)
+                {
+                    c.asleep = false;
+                    PlayerLoop.SendMessage(c, "Awake");
+                }
                 Behaviour b = c as Behaviour;
                 if (b != null && b.enabled)
                 {
@@ -70,7 +75,12 @@ namespace UnityEngine
                 }
             }
             Component c = AddComponentInternal(type);
-            PlayerLoop.SendMessage(c, "Awake");
+            // On an inactive object Awake waits for its activation.
+            c.asleep = !active;
+            if (active)
+            {
+                PlayerLoop.SendMessage(c, "Awake");
+            }
             Behaviour b = c as Behaviour;
             if (b != null && b.enabled && activeInHierarchy)
             {

@@ -247,6 +247,13 @@ namespace GameClient.Tests
                 Assert.True(Env.Logged("update-fail-1"));
                 UnityEngine.Object.Destroy(go);
                 Assert.Equal("__init__:false Awake OnEnable Start FixedUpdate Update LateUpdate OnDisable OnEnable FixedUpdate Update LateUpdate OnDisable __destroy__", mgr.CallFunction("Result")[0]);
+                // On an inactive object nothing but __init__ runs until it is activated.
+                GameObject off = new GameObject("off");
+                off.SetActive(false);
+                mgr.CallFunction("Probe", off);
+                Assert.EndsWith("__destroy__ __init__:false", (string)mgr.CallFunction("Result")[0]);
+                off.SetActive(true);
+                Assert.EndsWith("__init__:false Awake OnEnable", (string)mgr.CallFunction("Result")[0]);
 
                 // C14: Lua hands a table to the inspector, whose rows are what the table's
                 // UpdateInspectingDataList(self, list) adds.

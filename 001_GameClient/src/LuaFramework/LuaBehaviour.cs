@@ -16,7 +16,8 @@ namespace LuaFramework
         public static void Create(GameObject go, LuaTable luaTable)
         {
             // AddComponent already runs Awake and OnEnable while the cache is still empty, so
-            // those calls do nothing; Init repeats them once the table is set.
+            // those calls do nothing; Init repeats them once the table is set. On an inactive
+            // object they wait for its activation, when the table is set.
             go.AddComponent<LuaBehaviour>().Init(luaTable);
         }
 
@@ -55,8 +56,11 @@ namespace LuaFramework
             // __init__ receives the component itself as its second argument, and runs before Awake
             // and OnEnable.
             this.CallFunction("__init__", this);
-            this.CallFunction("Awake");
-            this.CallFunction("OnEnable");
+            if (this.gameObject.activeInHierarchy)
+            {
+                this.CallFunction("Awake");
+                this.CallFunction("OnEnable");
+            }
         }
 
         private void InitLuaFunction(string funcName)

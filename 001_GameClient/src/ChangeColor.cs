@@ -61,6 +61,12 @@ public class ChangeColor : MonoBehaviour
             return false;
     }
 
+    // A DontSave material outlives the component unless it is destroyed.
+    void OnDestroy()
+    {
+        Destroy(_ChangeColor);
+    }
+
     void OnRenderImage(RenderTexture src, RenderTexture dest)
     {
         if (_ChangeColor != null)

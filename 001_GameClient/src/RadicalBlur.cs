@@ -47,7 +47,13 @@ public class RadicalBlur : MonoBehaviour {
             return false;
     }
 
-
+    // DontSave materials outlive the component unless destroyed; edit mode allows only DestroyImmediate.
+    void OnDestroy()
+    {
+        DestroyImmediate(_Downsample);
+        DestroyImmediate(_RadicalBlur);
+        DestroyImmediate(_Combine);
+    }
 
     void OnRenderImage(RenderTexture src, RenderTexture dest)
     {

@@ -33,6 +33,10 @@ public class Ripple : MonoBehaviour {
         }
         this.enabled = false;
     }
+    void OnDestroy()
+    {
+        Destroy(_RippleMat);
+    }
     public void Restart()
     {
         if (_CanUse)

@@ -16,6 +16,11 @@ namespace UnityEngine
             obj.OnDestroyed();
         }
 
+        public static void DestroyImmediate(Object obj)
+        {
+            Destroy(obj);
+        }
+
         /// <summary>Marks the object destroyed; GameObject and Component extend this.</summary>
         internal virtual void OnDestroyed()
         {

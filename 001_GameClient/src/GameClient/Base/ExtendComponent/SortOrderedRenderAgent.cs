@@ -63,7 +63,9 @@ namespace GameClient.Base.ExtendComponent
                 // Assumes a GraphicRaycaster exists whenever a Canvas does; an empty list throws
                 // here.
                 _raycaster = raycasterList[0];
+                _raycasterListPool.Release(raycasterList);
             }
+            _canvasListPool.Release(canvasList);
         }
 
         protected void OnDestroy()

@@ -151,9 +151,9 @@ namespace GameClient.Base.FindRoad
                         {
                             p.RemoveAt(k);
                         }
-                        // The for loop's --i runs next, so the search continues from j-1; the pair
-                        // (j, i) does not need rechecking.
-                        i = j;
+                        // The for loop's --i runs next, so the search continues from the kept
+                        // point j, which may have a shortcut of its own.
+                        i = j + 1;
                         len = p.Count;
                         break;
                     }

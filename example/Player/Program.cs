@@ -33,7 +33,7 @@ namespace Player
                         return 2;
                 }
             }
-            Application.dataPath = FindRepositoryRoot() + "/001_GameClient/Assets";
+            Application.dataPath = FindRepositoryRoot() + "/GameClient/Assets";
             Application.streamingAssetsPath = Application.dataPath + "/StreamingAssets";
             Application.persistentDataPath = persistentDataPath.Replace('\\', '/');
             Application.isEditor = editor;

@@ -529,7 +529,7 @@ namespace GameClient.Tests
         public void FontRebuildTracker_LoadsTheDefaultFontWhenShipped()
         {
             string repo = AppContext.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(repo, "001_GameClient", "Assets")))
+            while (!Directory.Exists(Path.Combine(repo, "GameClient", "Assets")))
             {
                 repo = Path.GetDirectoryName(repo);
             }
@@ -537,7 +537,7 @@ namespace GameClient.Tests
             Env.Write(noFont, "Resources/Font/cn/charactes.txt", "abc");
             try
             {
-                Application.dataPath = Path.Combine(repo, "001_GameClient", "Assets");
+                Application.dataPath = Path.Combine(repo, "GameClient", "Assets");
                 Node("font", null, typeof(FontRebuildTracker));
                 Assert.Equal("MicrosoftYaHei_unicode", FontRebuildTracker.DefaultFont.name);
                 Application.dataPath = noFont;

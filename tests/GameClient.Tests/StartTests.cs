@@ -33,7 +33,7 @@ namespace GameClient.Tests
 
         public StartTests()
         {
-            Keep(() => Application.dataPath, v => Application.dataPath = v, repo + "/001_GameClient/Assets");
+            Keep(() => Application.dataPath, v => Application.dataPath = v, repo + "/GameClient/Assets");
             Keep(() => Application.persistentDataPath, v => Application.persistentDataPath = v, data);
             Keep(() => Application.streamingAssetsPath, v => Application.streamingAssetsPath = v, sa);
             Keep(() => Application.platform, v => Application.platform = v, RuntimePlatform.LinuxPlayer);

@@ -135,7 +135,7 @@ namespace GameLoader
         public byte[] ReadBytes()
         {
             short length = this.ReadShort();
-            return reader.ReadBytes((int)length);
+            return reader.ReadBytes(length);
         }
 
         //序列化-写---------

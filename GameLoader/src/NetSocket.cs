@@ -49,11 +49,11 @@ namespace GameLoader
         private AsyncCallback asyncCallback;
         /// <summary>
         /// The locks are static, so every NetSocket instance shares them. locker guards
-        /// receiveQueue between the receive thread and handlerRecivePack, and locker1 guards the
+        /// receiveQueue between the receive thread and handlerRecivePack, and poolLocker guards the
         /// pack pool.
         /// </summary>
         private static readonly object locker = new object();
-        private static readonly object locker1 = new object();
+        private static readonly object poolLocker = new object();
         public string ip;
         public int port;
         public int linkTimeout = 10000;//连接超时，单位ms
@@ -174,7 +174,7 @@ namespace GameLoader
         /// </summary>
         public void PushNetPack(NetPack netPack)
         {
-            lock (locker1)
+            lock (poolLocker)
             {
                 // Null is ignored. Push resets the pack before it goes back into the pool.
                 if (netPack != null)
@@ -190,7 +190,7 @@ namespace GameLoader
         /// </summary>
         public NetPack GetNetPack()
         {
-            lock (locker1)
+            lock (poolLocker)
             {
                 if (poolNetPack.Count > 0)
                 {
@@ -501,16 +501,16 @@ namespace GameLoader
                         int waitReadNum = msgLen - readNum;
                         if (waitReadNum > 0)
                         {
-                            int num = socket.Receive(bodyBuffer, readNum, waitReadNum, SocketFlags.None);
+                            int receiveNum = socket.Receive(bodyBuffer, readNum, waitReadNum, SocketFlags.None);
                             // 0 means the peer closed the connection mid-packet.
-                            if (num == 0)
+                            if (receiveNum == 0)
                             {
                                 msgLen = 0;
                                 readNum = 0;
                                 socket.Close();
                                 continue;
                             }
-                            readNum += num;
+                            readNum += receiveNum;
                             receivePackTime = Environment.TickCount;
                         }
                         else

@@ -1,6 +1,3 @@
-using GameLoader.Download;
-
-
 namespace GameLoader
 {
 	/// <summary>

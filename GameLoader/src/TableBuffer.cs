@@ -104,7 +104,7 @@ namespace GameLoader {
 		/// </summary>
 		public string ReadString() {
 			short length = this.ReadShort ();
-			byte[] bs = reader.ReadBytes((int)length);
+			byte[] bs = reader.ReadBytes(length);
 			return Encoding.UTF8.GetString (bs);
 		}
 
@@ -114,7 +114,7 @@ namespace GameLoader {
 		/// </summary>
 		public byte[] ReadBytes () {
 			short len = ReadShort ();
-			return reader.ReadBytes ((int)len);
+			return reader.ReadBytes (len);
 		}
 	}
 

@@ -27,7 +27,7 @@ namespace GameLoader.Download
 
         private long bytesReceived;
         private long totalBytesToReceive;
-        private AsyncCompletedEventArgs data;
+        private AsyncCompletedEventArgs completedArgs;
         private bool isDownloadCompleted;
 
         public WebClientDownload()
@@ -179,7 +179,7 @@ namespace GameLoader.Download
             this.onFileCompleted = null;
             this.onDataCompleted = null;
             this.onStringCompleted = null;
-            this.data = null;
+            this.completedArgs = null;
         }
         /// <summary>
         /// Only stores the counters. onProgressLateUpdate passes them on later.
@@ -193,7 +193,7 @@ namespace GameLoader.Download
         private void onCompletedDownload(object sender, AsyncCompletedEventArgs e)
         {
             RemoveEvents();
-            this.data = e;
+            this.completedArgs = e;
             // The flag makes sure a completion is scheduled at most once per request.
             if (!isDownloadCompleted)
             {
@@ -221,9 +221,9 @@ namespace GameLoader.Download
             DelegateMgr.instance.RemoveLateUpdate(onCompletedLateUpdate);
             // The stored args type selects the callback. File downloads arrive as plain
             // AsyncCompletedEventArgs.
-            if (data is DownloadDataCompletedEventArgs)
+            if (completedArgs is DownloadDataCompletedEventArgs)
             {
-                byte[] bytes = data.Error == null ? (data as DownloadDataCompletedEventArgs).Result : null;
+                byte[] bytes = completedArgs.Error == null ? (completedArgs as DownloadDataCompletedEventArgs).Result : null;
                 // Empty or null data counts as failure.
                 int errorCode = (bytes != null && bytes.Length > 0) ? 0 : 1;
                 if (onDataCompleted != null)
@@ -231,9 +231,9 @@ namespace GameLoader.Download
                     onDataCompleted(errorCode, bytes);
                 }
             }
-            else if (data is DownloadStringCompletedEventArgs)
+            else if (completedArgs is DownloadStringCompletedEventArgs)
             {
-                string text = data.Error == null ? (data as DownloadStringCompletedEventArgs).Result : null;
+                string text = completedArgs.Error == null ? (completedArgs as DownloadStringCompletedEventArgs).Result : null;
                 int errorCode = !string.IsNullOrEmpty(text) ? 0 : 1;
                 if (onStringCompleted != null)
                 {
@@ -244,10 +244,10 @@ namespace GameLoader.Download
             else
             {
                 // File errors report code 2 with the error message instead of the path.
-                int errorCode = data.Error == null ? 0 : 2;
+                int errorCode = completedArgs.Error == null ? 0 : 2;
                 if (onFileCompleted != null)
                 {
-                    onFileCompleted(errorCode, errorCode == 0 ? localAbsPath : data.Error.Message);
+                    onFileCompleted(errorCode, errorCode == 0 ? localAbsPath : completedArgs.Error.Message);
                 }
             }
         }

@@ -17,11 +17,10 @@ namespace GameLoader.FileSystem.Utils
 				// 循环使用
 				offsetKey = 0;
 			}
-			ushort num = (ushort)this.bitKey[offsetKey];
+			ushort key = (ushort)this.bitKey[offsetKey];
 			offsetKey++;
 			// 防止溢出
-			byte result = (byte)(num + srcByte & 255);
-			return result;
+			return (byte)(key + srcByte & 255);
 		}
         
 		public byte Decode(byte srcByte)
@@ -31,15 +30,15 @@ namespace GameLoader.FileSystem.Utils
 				// 循环使用
 				offsetKey = 0;
 			}
-			short num = this.bitKey[offsetKey];
+			short key = this.bitKey[offsetKey];
 			offsetKey++;
-			short num2 = (short)(srcByte - num);
+			short value = (short)(srcByte - key);
 			// 防止溢出
-			if (num2 < 0)
+			if (value < 0)
 			{
-				num2 += 256;
+				value += 256;
 			}
-			return (byte)num2;
+			return (byte)value;
 		}
         
 		public void Reset()

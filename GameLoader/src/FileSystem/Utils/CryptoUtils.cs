@@ -11,7 +11,7 @@ namespace GameLoader.FileSystem.Utils
     public class CryptoUtils
     {
         // 加密KEY   v1
-        private static string resString = string.Empty;
+        private static string pkgBytesString = string.Empty;
         // pkg字节文件加密字节
         private static readonly byte[] pkgBytes = new byte[8] { 1, 2, 3, 4, 5, 6, 7, 8 };
 
@@ -38,17 +38,17 @@ namespace GameLoader.FileSystem.Utils
 
         public static string GetPkgBytesString()
         {
-            if (string.IsNullOrEmpty(resString))
+            if (string.IsNullOrEmpty(pkgBytesString))
             {
                 StringBuilder keyByteSB = new StringBuilder("");
                 for (int i = 0; i < pkgBytes.Length; i++)
                 {
                     keyByteSB.Append((i > 0 ? "," : "") + pkgBytes[i]);
                 }
-                resString = keyByteSB.ToString();
+                pkgBytesString = keyByteSB.ToString();
             }
 
-            return resString;
+            return pkgBytesString;
         }
 
         public static byte[] FillLengthHead(byte[] srcData)

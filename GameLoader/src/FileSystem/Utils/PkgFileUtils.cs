@@ -68,18 +68,18 @@ namespace GameLoader.FileSystem.Utils
                         // The password must match the one used by CompressDir, otherwise entries
                         // cannot be read.
                         zipInputStream.Password = CryptoUtils.GetPkgBytesString();
-                        ZipEntry firstEntry;
+                        ZipEntry entry;
                         //逐一读取文件
-                        while ((firstEntry = zipInputStream.GetNextEntry()) != null && !FileAccessMgr.isCancelDecompress)
+                        while ((entry = zipInputStream.GetNextEntry()) != null && !FileAccessMgr.isCancelDecompress)
                         {
-                            if (!firstEntry.IsDirectory)
+                            if (!entry.IsDirectory)
                             {
-                                string fileName = firstEntry.Name;
+                                string fileName = entry.Name;
                                 if (!string.IsNullOrEmpty(fileName))
                                 {
                                     // The entry size is passed ahead of the data; an entry whose
                                     // header has no size may report -1 here.
-                                    IndexInfo indexInfo = GameFileSys.Instance.BeginSaveFile(fileName, firstEntry.Size);
+                                    IndexInfo indexInfo = GameFileSys.Instance.BeginSaveFile(fileName, entry.Size);
                                     byte[] data = new byte[2048];
                                     int size;
                                     while ((size = zipInputStream.Read(data, 0, data.Length)) > 0)
@@ -126,18 +126,18 @@ namespace GameLoader.FileSystem.Utils
                     GameFileSys.Instance.GetAndBackUpIndexInfo();
                     using (ZipInputStream zipInputStream = new ZipInputStream(stream))
                     {
-                        ZipEntry firstEntry;
+                        ZipEntry entry;
                         // The total is the compressed file length, so the reported ratio tracks
                         // compressed bytes and stays comparable with zipInputStream.Position.
                         long totalSize = stream.Length;
                         zipInputStream.Password = CryptoUtils.GetPkgBytesString();
                         //逐一读取文件
-                        while ((firstEntry = zipInputStream.GetNextEntry()) != null && !FileAccessMgr.isCancelDecompress)
+                        while ((entry = zipInputStream.GetNextEntry()) != null && !FileAccessMgr.isCancelDecompress)
                         {
                             //不解包文件夹
-                            if (!firstEntry.IsDirectory)
+                            if (!entry.IsDirectory)
                             {
-                                string fileName = firstEntry.Name;
+                                string fileName = entry.Name;
 
                                 if (!string.IsNullOrEmpty(fileName))
                                 {
@@ -214,7 +214,7 @@ namespace GameLoader.FileSystem.Utils
                                     }
                                     else
                                     {
-                                        IndexInfo indexInfo = GameFileSys.Instance.BeginSaveFile(fileName, firstEntry.Size);
+                                        IndexInfo indexInfo = GameFileSys.Instance.BeginSaveFile(fileName, entry.Size);
 
                                         while ((size = zipInputStream.Read(data, 0, data.Length)) > 0)
                                         {
@@ -341,21 +341,21 @@ namespace GameLoader.FileSystem.Utils
             using (ZipInputStream zipInputStream = new ZipInputStream(source))
             {
                 zipInputStream.Password = CryptoUtils.GetPkgBytesString();
-                ZipEntry firstEntry;
+                ZipEntry entry;
 
                 // Length requires a seekable source; for a FileStream it is the compressed size.
                 long totalSize = source.Length;
 
                 //解压
-                while ((firstEntry = zipInputStream.GetNextEntry()) != null && !FileAccessMgr.isCancelDecompress)
+                while ((entry = zipInputStream.GetNextEntry()) != null && !FileAccessMgr.isCancelDecompress)
                 {
-                    string fileName = firstEntry.Name;
+                    string fileName = entry.Name;
 
                     // Only directory names get a leading backslash stripped; file entries are
                     // combined as they are, and a rooted name fails the IsUnderDir check.
-                    if (firstEntry.IsDirectory && firstEntry.Name.StartsWith("\\"))
+                    if (entry.IsDirectory && entry.Name.StartsWith("\\"))
                     {
-                        fileName = StringUtils.ReplaceFirst(firstEntry.Name, @"\", "", 0);
+                        fileName = StringUtils.ReplaceFirst(entry.Name, @"\", "", 0);
                     }
 
                     string outPutPath = Path.Combine(targetPath, fileName);
@@ -381,7 +381,7 @@ namespace GameLoader.FileSystem.Utils
                             }
                             // Directory entries only make sure the folder exists; nothing is
                             // written for them.
-                            if (firstEntry.IsDirectory)
+                            if (entry.IsDirectory)
                             {
                                 continue;
                             }
@@ -412,7 +412,7 @@ namespace GameLoader.FileSystem.Utils
                             Directory.CreateDirectory(fileDir);
                         }
 
-                        if (firstEntry.IsDirectory)
+                        if (entry.IsDirectory)
                         {
                             continue;
                         }
@@ -468,14 +468,14 @@ namespace GameLoader.FileSystem.Utils
             MemoryStream ms = new MemoryStream(zipMemory);
             ms.Seek(0, SeekOrigin.Begin);
             ZipInputStream zipInputStream = new ZipInputStream(ms);
-            ZipEntry firstEntry;
+            ZipEntry entry;
 
             List<byte> cls = new List<byte>();
 
             //解压
-            while ((firstEntry = zipInputStream.GetNextEntry()) != null)
+            while ((entry = zipInputStream.GetNextEntry()) != null)
             {
-                string fileName = Path.GetFileName(firstEntry.Name);
+                string fileName = Path.GetFileName(entry.Name);
                 // An entry whose name ends in a separator has an empty file name and is treated as
                 // a directory.
                 if (fileName != String.Empty)
@@ -519,18 +519,18 @@ namespace GameLoader.FileSystem.Utils
 
                 using (ZipInputStream zipInputStream = new ZipInputStream(File.OpenRead(file)))
                 {
-                    ZipEntry firstEntry;
+                    ZipEntry entry;
                     //解压
-                    while ((firstEntry = zipInputStream.GetNextEntry()) != null)
+                    while ((entry = zipInputStream.GetNextEntry()) != null)
                     {
-                        if (HasParentSegment(firstEntry.Name))
+                        if (HasParentSegment(entry.Name))
                         {
-                            GameLog.instance.Error("Zip entry outside target dir: " + firstEntry.Name);
+                            GameLog.instance.Error("Zip entry outside target dir: " + entry.Name);
                             continue;
                         }
 
-                        string directoryName = Path.GetDirectoryName(firstEntry.Name);
-                        string fileName = Path.GetFileName(firstEntry.Name);
+                        string directoryName = Path.GetDirectoryName(entry.Name);
+                        string fileName = Path.GetFileName(entry.Name);
                         if (directoryName != String.Empty)
                         {
                             // The directory part comes from the entry name, so it is created relative
@@ -539,7 +539,7 @@ namespace GameLoader.FileSystem.Utils
                         }
                         if (fileName != String.Empty)
                         {
-                            using (FileStream up = File.Create(dir + firstEntry.Name))
+                            using (FileStream up = File.Create(dir + entry.Name))
                             {
                                 int size = 2048;
                                 byte[] data = new byte[2048];

@@ -26,7 +26,7 @@ public class RadicalBlur : MonoBehaviour {
     {
         if (SystemInfo.supportsImageEffects && SystemInfo.supportsRenderTextures)
         {
-            UnityEngine.Shader sampleShader = Shader.Find("BRABEREL/PostProcess/Downsample4x"); ;
+            UnityEngine.Shader sampleShader = Shader.Find("BRABEREL/PostProcess/Downsample4x");
             UnityEngine.Shader blurShader = Shader.Find("BRABEREL/PostProcess/RadicalBlur");
             UnityEngine.Shader combineShader = Shader.Find("BRABEREL/PostProcess/RadicalCombine");
             // Shader.Find returns null for a shader left out of the build: that counts as unsupported.
@@ -66,7 +66,7 @@ public class RadicalBlur : MonoBehaviour {
         int sw = src.width / 4;
         int sh = src.height / 4;
         // Aspect ratio divided by _WidthScale; at 1920x1080 with a scale of 1 this is about 1.78.
-        float scaling = (float)src.width / (float)src.height / _WidthScale;
+        float scaling = (float)src.width / src.height / _WidthScale;
 
         RenderTexture tmpBuffer1 = RenderTexture.GetTemporary(sw, sh, 0);
         // The second buffer is sized sw by sw, square and quarter width, unlike the first.

@@ -53,7 +53,7 @@ public class Ripple : MonoBehaviour {
             // The ring grows by _Speed per second of frame time.
             _Radius = _Radius + _Speed * Time.deltaTime;
 
-            float scaling = (float)src.width / (float)src.height / _WidthScale;
+            float scaling = (float)src.width / src.height / _WidthScale;
 
             src.filterMode = FilterMode.Bilinear;
             src.wrapMode = TextureWrapMode.Clamp;

@@ -109,15 +109,11 @@ namespace LuaFramework
             // __destroy__ runs before the cached functions and the table are disposed, while it
             // can still use them.
             this.CallFunction("__destroy__");
-            using (Dictionary<string, LuaFunction>.Enumerator enumerator = this._functionsCache.GetEnumerator())
+            foreach (KeyValuePair<string, LuaFunction> current in this._functionsCache)
             {
-                while (enumerator.MoveNext())
+                if (current.Value != null)
                 {
-                    KeyValuePair<string, LuaFunction> current = enumerator.Current;
-                    if (current.Value != null)
-                    {
-                        current.Value.Dispose();
-                    }
+                    current.Value.Dispose();
                 }
             }
             this._functionsCache = null;

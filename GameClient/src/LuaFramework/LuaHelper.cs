@@ -11,13 +11,7 @@ namespace LuaFramework
             // Only the executing assembly is searched; the result is null when the name is not
             // found there.
             Assembly assembly = Assembly.GetExecutingAssembly();
-            Type t = null;
-            t = assembly.GetType(classname);
-            if (t == null)
-            {
-                t = assembly.GetType(classname);
-            }
-            return t;
+            return assembly.GetType(classname);
         }
         public static void OnCallLuaFunc(LuaByteBuffer data, LuaFunction func)
         {

@@ -230,7 +230,7 @@ namespace LuaFramework {
                             UpdateMgr.instance.sdcardLocalVerXML.GetXml(),
                             UpdateMgr.instance.langList,
                             0, UpdateMgr.instance.isIosCheckState,
-                            UpdateMgr.instance.lcoalGlobalFileStr
+                            UpdateMgr.instance.localGlobalFileStr
                             });
         }
 

@@ -37,9 +37,9 @@ namespace LuaFramework
                 if (AppConst.isReleaseMode == "-1")
                 {
                     // Example: "X/Assets/Resources/lua" gives "X/Assets/pkg".
-                    var persistentDataPath = AppConst.luaCodePath.Replace("Resources/lua", string.Empty);
-                    instance.SetDefaultPath(persistentDataPath + pkg);
-                    GameLog.instance.Info("[Setup] ===== pkgDir=" + persistentDataPath);
+                    var pkgDir = AppConst.luaCodePath.Replace("Resources/lua", string.Empty);
+                    instance.SetDefaultPath(pkgDir + pkg);
+                    GameLog.instance.Info("[Setup] ===== pkgDir=" + pkgDir);
                 }
             }
         }
@@ -63,19 +63,19 @@ namespace LuaFramework
                         GameLog.instance.Info("新人开放模式");
                     } else
                     {
-                        string persistentDataPathStr = Application.streamingAssetsPath.Replace(@"\", "/");
-                        string filePath = persistentDataPathStr + @"/" + pkg;
+                        string streamingAssetsPathStr = Application.streamingAssetsPath.Replace(@"\", "/");
+                        string filePath = streamingAssetsPathStr + @"/" + pkg;
                         if (File.Exists(filePath))
                         {
-                            FileAccessMgr.runResourcePath = persistentDataPathStr + "/";
+                            FileAccessMgr.runResourcePath = streamingAssetsPathStr + "/";
                             GameFileSys.Instance.fullFileName = filePath;
                             GameLog.instance.Info(string.Format("{0} pkgPath={1}", (AppConst.IsEditor ? "[编辑工具模式]" : "[模拟真机环境]"), GameFileSys.Instance.fullFileName));
                         } else
                         {
-                            var persistentDataPath = new DirectoryInfo(persistentDataPathStr);
+                            var streamingAssetsDir = new DirectoryInfo(streamingAssetsPathStr);
                             // Four levels up from the editor's streaming assets folder:
                             // "/w/x/Proj/Assets/StreamingAssets" gives "/w/RunResource/".
-                            filePath = persistentDataPath.Parent.Parent.Parent.Parent.FullName.Replace(@"\", "/") + runResource;
+                            filePath = streamingAssetsDir.Parent.Parent.Parent.Parent.FullName.Replace(@"\", "/") + runResource;
                             FileAccessMgr.runResourcePath = filePath;
                             GameFileSys.Instance.fullFileName = filePath + pkg;
                             GameLog.instance.Info("[模拟真机环境] pkgPath=" + GameFileSys.Instance.fullFileName);
@@ -104,19 +104,19 @@ namespace LuaFramework
                     GameLog.instance.Info(string.Format("[真机环境] resPrefix={0},pkgName={1}", resPrefix, pkgName));
                     if (Application.platform == RuntimePlatform.WindowsPlayer)
                     {
-                        string persistentDataPathStr = Application.streamingAssetsPath.Replace(@"\", "/");
-                        string filePath = persistentDataPathStr + @"/" + pkg;
+                        string streamingAssetsPathStr = Application.streamingAssetsPath.Replace(@"\", "/");
+                        string filePath = streamingAssetsPathStr + @"/" + pkg;
                         if (File.Exists(filePath))
                         {
-                            FileAccessMgr.runResourcePath = persistentDataPathStr + "/";
+                            FileAccessMgr.runResourcePath = streamingAssetsPathStr + "/";
                             GameFileSys.Instance.fullFileName = filePath;
                             GameLog.instance.Info("[PC-真机环境] 真机路径 pkgPath=" + GameFileSys.Instance.fullFileName);
                         } else
                         {
-                            var persistentDataPath = new DirectoryInfo(persistentDataPathStr);
+                            var streamingAssetsDir = new DirectoryInfo(streamingAssetsPathStr);
                             // Three levels up from the player's streaming assets folder:
                             // "D:/g/bin/Game_Data/StreamingAssets" gives "D:/g/RunResource/".
-                            filePath = persistentDataPath.Parent.Parent.Parent.FullName.Replace(@"\", "/") + runResource;
+                            filePath = streamingAssetsDir.Parent.Parent.Parent.FullName.Replace(@"\", "/") + runResource;
                             FileAccessMgr.runResourcePath = filePath;
                             GameFileSys.Instance.fullFileName = filePath + pkg;
                             GameLog.instance.Info("[PC-真机环境] 指定路径 pkgPath=" + GameFileSys.Instance.fullFileName);

@@ -56,9 +56,9 @@ namespace GameClient.Base
         private bool isUpdate = true;
 
         /// <summary>
-        /// Reused scratch vector; despite its name it is overwritten with positions and pivots.
+        /// Reused scratch vector for positions and pivots.
         /// </summary>
-        private Vector2 zero = Vector2.zero;
+        private Vector2 tempVector = Vector2.zero;
 
         public ProgressBar()
         {
@@ -136,8 +136,8 @@ namespace GameClient.Base
             }
             RectTransform rectTran = tran.GetComponent<RectTransform>();
             //容器面板默认居中
-            zero.Set(canvasSize.x * 0.5f - rectTran.sizeDelta.x * 0.5f, rectTran.sizeDelta.y * 0.5f - canvasSize.y * 0.5f);
-            rectTran.anchoredPosition = zero;
+            tempVector.Set(canvasSize.x * 0.5f - rectTran.sizeDelta.x * 0.5f, rectTran.sizeDelta.y * 0.5f - canvasSize.y * 0.5f);
+            rectTran.anchoredPosition = tempVector;
         }
 
         //canvas的缩放适配Screen宽高时，统一用等比缩放
@@ -220,8 +220,8 @@ namespace GameClient.Base
             }
             if (imageBg != null && newestBg != null)
             {
-                zero.Set(0f, 0f);
-                imageBg.sprite = Sprite.Create(newestBg, new Rect(0, 0, newestBg.width, newestBg.height), zero);
+                tempVector.Set(0f, 0f);
+                imageBg.sprite = Sprite.Create(newestBg, new Rect(0, 0, newestBg.width, newestBg.height), tempVector);
                 bgWidth = newestBg.width;
                 GameLog.instance.Info(string.Format("[OnLoadNewestBg] url={0},bgWidth={1},canvasW={2},canvasH={3}", url, bgWidth, canvasW, canvasH));
             }
@@ -369,10 +369,10 @@ namespace GameClient.Base
             // ends at 640.
             float drag_width = progress * canvasW;
             //底部_jindu02、_jindu03位置
-            Vector3 tempPos = (Vector3)rectTran02.anchoredPosition;
+            Vector2 tempPos = rectTran02.anchoredPosition;
             tempPos.x = drag_width - image02InitWidth;
             rectTran02.anchoredPosition = tempPos;
-            tempPos = (Vector3)rectTran03.anchoredPosition;
+            tempPos = rectTran03.anchoredPosition;
             tempPos.x = drag_width - image03InitWidth - 2;
             rectTran03.anchoredPosition = tempPos;
             //_jindu01减去_jindu02的长度，_jindu02控制宽度更新_jindu01
@@ -419,7 +419,6 @@ namespace GameClient.Base
             // After Dispose, labProgress and the images are null, so only methods that check
             // prefab first can still be called.
             isUpdate = false;
-            labProgress = null;
             imageBg = null;
             goBg = null;
             newestBg = null;

@@ -67,10 +67,10 @@ namespace GameClient.Base
                     int type = this.curType;
                     // type and desc are read before RemoveCheckTimeout resets curType to 0.
                     string desc = this.GetTypeDesc(type);
-                    int tt = tick - this.beginTime;
-                    instance.Upload(type, string.Format("{0} timeout{1}ms", desc, tt));
+                    int elapsed = tick - this.beginTime;
+                    instance.Upload(type, string.Format("{0} timeout{1}ms", desc, elapsed));
 
-                    GameLoader.GameLog.instance.Info(string.Format("[UpLoadLog-OnTimeout()] {0} type={1},timeout={2}ms", desc, type, tt));
+                    GameLoader.GameLog.instance.Info(string.Format("[UpLoadLog-OnTimeout()] {0} type={1},timeout={2}ms", desc, type, elapsed));
 
                     // The check is removed before the callback runs, so it fires once. The
                     // callback may also register a new check without it being cleared afterwards.
@@ -79,7 +79,7 @@ namespace GameClient.Base
 
                     if (cb != null)
                     {
-                        cb(type, tt);
+                        cb(type, elapsed);
                     }
                 }
             }
@@ -91,15 +91,15 @@ namespace GameClient.Base
 
         public string GetTypeDesc(int type)
         {
-            if (type == 1)
+            if (type == (int)UpLoadLogType.pkg)
             {
                 return "loadPkg";
             }
-            else if (type == 2)
+            else if (type == (int)UpLoadLogType.cfg)
             {
                 return "loadCfg";
             }
-            else if (type == 3)
+            else if (type == (int)UpLoadLogType.initSDK)
             {
                 return "initSDK";
             }

@@ -39,7 +39,7 @@ namespace GameClient.Base
         internal bool isIosCheckState = false;
         internal string configSavePath;
         internal string localCfgFileStr;
-        internal string lcoalGlobalFileStr;
+        internal string localGlobalFileStr;
         internal string serverCfgFileStr;
         internal string serverCommonFileStr;
         //PlatformSdkMgr reads entries 1, 12, 17 and 18
@@ -74,7 +74,7 @@ namespace GameClient.Base
             string serverCfgUrl = null;
             string serverCommonUrl = null;
             configSavePath = FileAccessMgr.runResourcePath + configDir;
-            lcoalGlobalFileStr = Read(globalCfgFile, () => PkgFileMgr.instance.GetTextFromFileSystem(globalCfgFile));
+            localGlobalFileStr = Read(globalCfgFile, () => PkgFileMgr.instance.GetTextFromFileSystem(globalCfgFile));
             langList = Read(langFile, () =>
             {
                 string langStr = PkgFileMgr.instance.GetTextFromFileSystem(langFile);

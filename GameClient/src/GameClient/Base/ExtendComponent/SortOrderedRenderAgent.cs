@@ -82,17 +82,9 @@ namespace GameClient.Base.ExtendComponent
         {
             if (_refreshAllFlag)
             {
-                if (canProfiler)
-                {
-                }
-
                 _refreshAllFlag = false;
 
                 DoRebuildAll();
-
-                if (canProfiler)
-                {
-                }
             }
         }
 

@@ -64,12 +64,12 @@ namespace GameClient.Base.FindRoad
             if (data != null && data.Length > 4)
             {
                 var index = 0;
-                var v1_1 = data[index++];
-                var v1_2 = data[index++];
-                var v2_1 = data[index++];
-                var v2_2 = data[index++];
-                this.mapWidth = v1_1 + (v1_2 << 8);
-                this.mapHeight = v2_1 + (v2_2 << 8);
+                var widthLow = data[index++];
+                var widthHigh = data[index++];
+                var heightLow = data[index++];
+                var heightHigh = data[index++];
+                this.mapWidth = widthLow + (widthHigh << 8);
+                this.mapHeight = heightLow + (heightHigh << 8);
 
                 this.mapData = new byte[this.mapWidth, this.mapHeight];
                 for (var w = 0; w < this.mapWidth; w++)

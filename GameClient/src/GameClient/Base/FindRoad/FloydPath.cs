@@ -103,8 +103,8 @@ namespace GameClient.Base.FindRoad
 
         private point vector = new point(0, 0);
         private point tempVector = new point(0, 0);
-        private Vector2 vector2_1 = Vector2.zero;
-        private Vector2 vector2_2 = Vector2.zero;
+        private Vector2 lineStart = Vector2.zero;
+        private Vector2 lineEnd = Vector2.zero;
         /// <summary>
         /// Pass 1: walking backward, drops middle points of collinear runs (same step vector). Pass
         /// 2: from the far end, finds the earliest point j whose straight line to point i crosses
@@ -169,10 +169,10 @@ namespace GameClient.Base.FindRoad
         /// </summary>
         private bool floydCrossAble(point n1, point n2)
         {
-            this.vector2_1.Set(n1.x, n1.z);
-            this.vector2_2.Set(n2.x, n2.z);
+            this.lineStart.Set(n1.x, n1.z);
+            this.lineEnd.Set(n2.x, n2.z);
             var ret = true;
-            var nodes = this.bresenhamNodes(this.vector2_1, this.vector2_2);
+            var nodes = this.bresenhamNodes(this.lineStart, this.lineEnd);
             for (var i = nodes.Count - 2; i > 0; i--)
             {
                 if (this.astar.IsWay((int)nodes[i].x, (int)nodes[i].y, false) == false)

@@ -35,11 +35,9 @@ namespace GameClient.Base.TouchSystem
 
             _touches = Input.touches;
 
-            bool b = false;
             if (touchCount == 1)
             {
-                b = _touches[0].fingerId != fingerId;
-                if (b)
+                if (_touches[0].fingerId != fingerId)
                 {
                     _touchIndex = 0;
                 }

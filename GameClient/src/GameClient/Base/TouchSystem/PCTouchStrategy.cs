@@ -16,9 +16,8 @@ namespace GameClient.Base.TouchSystem
                 this.touchX = pos.x;
                 this.touchY = pos.y;
 
-                // While the button is held, the phase is always reported as 0, the value of
-                // TouchPhase.Began.
-                this.touchPhase = 0;
+                // While the button is held, the phase is always reported as Began.
+                this.touchPhase = (int)TouchPhase.Began;
             }
             else
             {

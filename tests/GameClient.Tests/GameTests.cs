@@ -22,8 +22,8 @@ using Xunit;
 namespace GameClient.Tests
 {
     /// <summary>
-    /// C7 pathfinding, C8 touch input, C9 loading bar, C10 confirm dialog, C11 platform SDK, C12
-    /// timeout report, C13 UI sorting, C15 font, C16 camera effects, C17 test UI.
+    /// Pathfinding, touch input, loading bar, confirm dialog, platform SDK, timeout report, UI
+    /// sorting, font, camera effects, test UI.
     /// </summary>
     public class GameTests
     {

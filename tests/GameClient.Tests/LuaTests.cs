@@ -66,7 +66,7 @@ namespace GameClient.Tests
         }
     }
 
-    /// <summary>C4 Lua VM, C5 bindings, C6 LuaBehaviour, C14 inspector rows from Lua.</summary>
+    /// <summary>Lua VM, bindings, LuaBehaviour, inspector rows from Lua.</summary>
     public class LuaTests
     {
         [Fact]
@@ -160,7 +160,7 @@ namespace GameClient.Tests
 
                 LuaManager mgr = LuaManager.instance;
                 Assert.Equal(new object[] { 5.0 }, mgr.CallFunction("Probe.Add", 2, 3));
-                // C4: calling a function by name again reuses its registry reference.
+                // Calling a function by name again reuses its registry reference.
                 object refs = mgr.CallFunction("Probe.Refs")[0];
                 for (int i = 0; i < 100; i++)
                 {
@@ -255,7 +255,7 @@ namespace GameClient.Tests
                 off.SetActive(true);
                 Assert.EndsWith("__init__:false Awake OnEnable", (string)mgr.CallFunction("Result")[0]);
 
-                // C14: Lua hands a table to the inspector, whose rows are what the table's
+                // Lua hands a table to the inspector, whose rows are what the table's
                 // UpdateInspectingDataList(self, list) adds.
                 GameObject inspected = new GameObject("inspected");
                 mgr.CallFunction("Inspect", inspected);

@@ -18,7 +18,7 @@ using Xunit;
 namespace GameClient.Tests
 {
     /// <summary>
-    /// C1 the start through Driver, C2 the update check, C3 the pkg location. Each test gets fresh
+    /// The start through Driver, the update check, the pkg location. Each test gets fresh
     /// singletons and engine settings and gives the old ones back.
     /// </summary>
     public class StartTests : IDisposable
@@ -134,7 +134,7 @@ namespace GameClient.Tests
             return driver;
         }
 
-        // ---- C1 the start ----
+        // ---- the start ----
 
         [Fact]
         public void Driver_DevicePath_SystemConfigThenOkThenGame_FramesPauseQuit()
@@ -197,7 +197,7 @@ namespace GameClient.Tests
             Assert.Equal(frames + 1, Lua("return TimerFrame.frames"));
         }
 
-        // ---- C2 the update check ----
+        // ---- the update check ----
 
         /// <summary>A loopback web server: "/missing" answers 404, any other path "name-cfg".</summary>
         private string Serve()
@@ -248,7 +248,7 @@ namespace GameClient.Tests
             UpdateMgr update = UpdateMgr.instance;
             Assert.Equal(data + "/RunResource/config/", update.configSavePath);
             Assert.Contains(url + "common", update.localCfgFileStr);
-            Assert.Equal("{\"global\":1}", update.lcoalGlobalFileStr);
+            Assert.Equal("{\"global\":1}", update.localGlobalFileStr);
             Assert.Equal(new[] { "a", "b" }, update.langList);
             Assert.Equal("server-cfg", update.serverCfgFileStr);
             Assert.Equal("common-cfg", update.serverCommonFileStr);
@@ -269,14 +269,14 @@ namespace GameClient.Tests
             Assert.NotNull(update.localCfgFileStr);
             Assert.Null(update.serverCfgFileStr);
             Assert.Null(update.serverCommonFileStr);
-            Assert.Null(update.lcoalGlobalFileStr);
+            Assert.Null(update.localGlobalFileStr);
             Assert.Null(update.langList);
             Assert.True(At(url + "missing failed code=") >= 0);
             Assert.True(At("file=" + UpdateMgr.langFile) >= 0);
             Assert.Equal("a.u", update.sdcardLocalVerXML.Tables["file"].Rows[0]["name"]);
         }
 
-        // ---- C3 the pkg location ----
+        // ---- the pkg location ----
 
         private class Host : MonoBehaviour
         {

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace GameLoader.Tests
 {
-    /// <summary>L1 log, L2 frame callbacks, L3 events.</summary>
+    /// <summary>Log, frame callbacks, events.</summary>
     public class CoreTests
     {
         [Fact]

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace GameLoader.Tests
 {
-    /// <summary>L7 packets, L8 server connection against a loopback TCP server.</summary>
+    /// <summary>Packets, server connection against a loopback TCP server.</summary>
     public class NetTests : IDisposable
     {
         private readonly List<int> statuses = new List<int>();

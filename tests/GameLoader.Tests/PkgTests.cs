@@ -9,7 +9,7 @@ using Xunit;
 
 namespace GameLoader.Tests
 {
-    /// <summary>L4 package files, L5 package store, L6 tables.</summary>
+    /// <summary>Package files, package store, tables.</summary>
     public class PkgTests : IDisposable
     {
         private readonly string dir = Env.NewDir();

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace GameLoader.Tests
 {
-    /// <summary>L10 utilities.</summary>
+    /// <summary>Utilities.</summary>
     public class UtilsTests
     {
         private readonly string dir = Env.NewDir();

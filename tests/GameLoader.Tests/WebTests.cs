@@ -8,7 +8,7 @@ using Xunit;
 
 namespace GameLoader.Tests
 {
-    /// <summary>L9 HTTP against a loopback HttpListener.</summary>
+    /// <summary>HTTP against a loopback HttpListener.</summary>
     public class WebTests : IDisposable
     {
         private readonly HttpListener server;

@@ -139,7 +139,8 @@ namespace GameLoader.Tests
             net.connect("127.0.0.1", port);
             Assert.True(Env.WaitFor(() => statuses.Count > 0, PlayerLoop.Step));
             Assert.Equal(new[] { 1 }, statuses);
-            Assert.True(Env.Logged("连接服务器[127.0.0.1:" + port + "][Fail]"));
+            // The callback logs the reason after it lets OnConnected go on, so the log may come later.
+            Assert.True(Env.WaitFor(() => Env.Logged("连接服务器[127.0.0.1:" + port + "][Fail]")));
             statuses.Clear();
             net.maxTryNum = 2;
             net.enableTryLink = true;
@@ -173,13 +174,23 @@ namespace GameLoader.Tests
             }
             Assert.True(Env.WaitFor(() => !net.connected));
 
-            // A send reconnects: the first try is refused, the retry gets through.
+            // A send reconnects: the first try is refused, the retry gets through. A refusal can
+            // come back inside BeginConnect and be retried at once, so the server starts again
+            // as soon as the refusal is logged.
             server.Stop();
-            int from = Env.LogCount;
+            TcpListener restarted = null;
+            Application.RegisterLogCallbackThreaded((message, stackTrace, type) =>
+            {
+                if (restarted == null && message.Contains("[Fail]"))
+                {
+                    TcpListener listener = new TcpListener(IPAddress.Loopback, port);
+                    listener.Start();
+                    restarted = listener;
+                }
+            });
             net.send(new byte[] { 1 });
-            Assert.True(Env.WaitFor(() => Env.LoggedAt("[Fail]", from) >= 0));
-            server = new TcpListener(IPAddress.Loopback, port);
-            server.Start();
+            Assert.True(Env.WaitFor(() => restarted != null));
+            server = restarted;
             try
             {
                 Assert.True(Env.WaitFor(() => statuses.Count == 3, PlayerLoop.Step));
